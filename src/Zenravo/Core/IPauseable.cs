@@ -1,0 +1,8 @@
+namespace Zenravo.Core
+{
+    public interface IPauseable
+    {
+        void OnGamePaused();
+        void OnGameResumed();
+    }
+}
