@@ -150,7 +150,7 @@ namespace Zenravo.Cloning
             }
             
             // d) Modulated Precision Logic (No Time Scale Drift)
-            if (_currentMode == ReplayMode.Precision && !frame.IsPadding)
+            if (_currentMode == ReplayMode.StaticPrecision && !frame.IsPadding)
             {
                 // Precision mode nudges the body toward the recorded position after inputs are
                 // applied; padding frames are never corrected.

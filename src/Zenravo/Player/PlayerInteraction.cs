@@ -12,6 +12,7 @@ namespace Zenravo.Player
 
         // Áî®Êñº HUD Êà™ÂúñÁöÑÊö´Â≠òÂ±ÄÈÉ®ËÆäÊï∏
         private CollectibleItem _collectedItem;
+        public CollectibleItem CollectedItem => _collectedItem;
         public bool IsReadingNote => _isReadingNote;
 
         private NoteItem _currentNote;

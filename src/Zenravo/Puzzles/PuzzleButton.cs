@@ -2,7 +2,6 @@ using UnityEngine;
 using Zenravo.Core;
 using DG.Tweening;
 using Zenravo.Core.Events;
-using Zenravo.Core.Services;
 using Zenravo.TimeLoop;
 using Random = System.Random;
 

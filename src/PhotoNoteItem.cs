@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PhotoNoteItem : NoteItem
+{
+    [Header("Photo")]
+    public Sprite image;
+}
