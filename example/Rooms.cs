@@ -308,22 +308,24 @@ namespace Example
             var sparks = Engine.MakePrefab(Obj("Sparks", 0f, 0f));
             sparks.AddComponent<ParticleSystem>();
             var cables = new List<CableVerlet>();
-            foreach (var (name, x) in new[] { ("CableA", 2f), ("CableB", 4f) })
+            foreach (var (name, x) in new[] { ("CableA", 4f), ("CableB", 6f) })
             {
                 var anchor = Obj(name + "Anchor", x, 3.5f);
                 var cable = Obj(name, x, 0.8f, null, "Cable");
                 cable.AddComponent<LineRenderer>();
                 Body(cable, RigidbodyType2D.Dynamic);
-                cable.AddComponent<CircleCollider2D>().radius = 0.1f;
+                var handle = cable.AddComponent<CircleCollider2D>();
+                handle.radius = 0.1f;
+                handle.isTrigger = true;
                 var ends = Obj(name + "Ends", 0f, 0f, cable.transform);
                 var strands = new List<LineRenderer>();
                 for (int i = 0; i < 3; i++) strands.Add(Obj("Strand" + i, 0f, 0f, ends.transform).AddComponent<LineRenderer>());
-                cables.Add(Add<CableVerlet>(cable, "_id", name, "_numberOfCableSegments", 12, "_cableSegmentLength", 0.25f, "_anchorTransform", anchor.transform,
+                cables.Add(Add<CableVerlet>(cable, "_id", name, "_numberOfCableSegments", 16, "_cableSegmentLength", 0.25f, "_anchorTransform", anchor.transform,
                     "_collisionMask", Mask("Ground"), "_cableEndsContainer", ends, "_zapSound", EventReference.Find("event:/SFX/CableZap")));
                 Add<CableSplitEnd>(ends, "_mainCable", cables[cables.Count - 1], "_strandRenderers", strands.ToArray(), "_sparkPrefab", sparks.GetComponent<ParticleSystem>());
             }
             var sockets = new List<CableSocket>();
-            foreach (var (name, x) in new[] { ("Socket1", 7f), ("Socket2", 9f) })
+            foreach (var (name, x) in new[] { ("Socket1", 6.5f), ("Socket2", 8.5f) })
             {
                 var socket = Obj(name, x, 0.4f);
                 Box(socket, 0.6f, 0.6f, true);
@@ -346,24 +348,24 @@ namespace Example
             Floor(-6f, 16f);
             Player(0f, 0f);
             CameraZone("LoopCamera", 5f, 22f);
-            var zone = Obj("LoopZone", 5f, 4f, null, null, "BoxPuzzle");
-            Box(zone, 22f, 10f, true);
+            var zone = Obj("LoopZone", 0f, 0f, null, null, "BoxPuzzle");
+            Box(zone, 22f, 10f, true).offset = new Vector2(5f, 4f);
             zone.AddComponent<TimeLoopZone>();
-            var crate = Obj("Crate", -2f, 0.5f, zone.transform, "Pushable", "Pushable");
+            var crate = Obj("Crate", 3f, 0.5f, zone.transform, "Pushable", "Pushable");
             Box(crate, 1f, 1f);
             Sprite(crate, new Color(0.6f, 0.4f, 0.2f));
             Body(crate, RigidbodyType2D.Dynamic, 20f);
             crate.AddComponent<ResettableObject>();
             Add<MaterializeController>(crate, "_duration", 0.2f);
-            var stack = Obj("StackBox", -2f, 2.5f, zone.transform, "Pushable", "Pushable");
+            var stack = Obj("StackBox", 3f, 2.5f, zone.transform, "Pushable", "Pushable");
             Box(stack, 1f, 1f);
             Sprite(stack, new Color(0.7f, 0.5f, 0.3f));
             Body(stack, RigidbodyType2D.Dynamic, 5f);
             stack.AddComponent<ResettableObject>();
             var sensor = Obj("Sensor", 0f, -0.55f, stack.transform);
             Box(sensor, 0.8f, 0.1f, true);
-            Add<StackableBoxSensor>(sensor, "_resetPositionTransform", Obj("StackReset", -2f, 2.5f).transform);
-            var replay = Obj("PushZone", -2f, 1f, null, null, "BoxPuzzle");
+            Add<StackableBoxSensor>(sensor, "_resetPositionTransform", Obj("StackReset", 3f, 2.5f).transform);
+            var replay = Obj("PushZone", 3f, 1f, null, null, "BoxPuzzle");
             Box(replay, 4f, 2f, true);
             Add<ReplayZone>(replay, "ZoneMode", ReplayMode.PhysicsOnly);
             var door = Door("Door", 11f);
