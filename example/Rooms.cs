@@ -290,12 +290,13 @@ namespace Example
             Box(drum, 1f, 0.3f, true);
             Sprite(drum, Color.white);
             var theme = Asset<DrumTheme>("Assets", List(new DrumTheme.DrumAsset { Note = 1, NormalSprite = new Sprite("drum"), PressedSprite = new Sprite("drum-pressed"), Tint = Color.yellow }));
-            Add<DrumController>(drum, "_note", 1, "_theme", theme, "_audioEventChannel", _audio, "_hitSoundConfig", Sound("event:/SFX/Drum"), "_noteIndex", 1);
+            var drumHit = Add<DrumController>(drum, "_note", 1, "_theme", theme, "_audioEventChannel", _audio, "_hitSoundConfig", Sound("event:/SFX/Drum"), "_noteIndex", 1);
             Interactable("MelodyButton", -2f, 0.5f, root.transform, Color.cyan).AddComponent<MelodyPlaybackButton>();
             var manager = Add<MusicSequenceManager>(root, "_audioChannel", _audio, "_melodyAudioConfig", Sound("event:/Music/MelodyHint"), "_melodyIndex", 1,
                 "_correctSequence", List(0, 2, 1), "_resetTime", 3f);
             manager.OnProgressMade.AddListener(_ => door.AddSignal());
             manager.OnPuzzleReset.AddListener(door.ResetSignals);
+            manager.OnPuzzleReset.AddListener(drumHit.ResetDrum);
         }
 
         /// <summary>Carry both cable ends into the sockets before the grace period runs out.</summary>
@@ -310,7 +311,7 @@ namespace Example
             var cables = new List<CableVerlet>();
             foreach (var (name, x) in new[] { ("CableA", 4f), ("CableB", 6f) })
             {
-                var anchor = Obj(name + "Anchor", x, 3.5f);
+                var anchor = Obj(name + "Anchor", x, 4f);
                 var cable = Obj(name, x, 0.8f, null, "Cable");
                 cable.AddComponent<LineRenderer>();
                 Body(cable, RigidbodyType2D.Dynamic);
@@ -351,21 +352,21 @@ namespace Example
             var zone = Obj("LoopZone", 0f, 0f, null, null, "BoxPuzzle");
             Box(zone, 22f, 10f, true).offset = new Vector2(5f, 4f);
             zone.AddComponent<TimeLoopZone>();
-            var crate = Obj("Crate", 3f, 0.5f, zone.transform, "Pushable", "Pushable");
+            var crate = Obj("Crate", -3f, 0.5f, zone.transform, "Pushable", "Pushable");
             Box(crate, 1f, 1f);
             Sprite(crate, new Color(0.6f, 0.4f, 0.2f));
             Body(crate, RigidbodyType2D.Dynamic, 20f);
             crate.AddComponent<ResettableObject>();
             Add<MaterializeController>(crate, "_duration", 0.2f);
-            var stack = Obj("StackBox", 3f, 2.5f, zone.transform, "Pushable", "Pushable");
+            var stack = Obj("StackBox", -3f, 2.5f, zone.transform, "Pushable", "Pushable");
             Box(stack, 1f, 1f);
             Sprite(stack, new Color(0.7f, 0.5f, 0.3f));
             Body(stack, RigidbodyType2D.Dynamic, 5f);
             stack.AddComponent<ResettableObject>();
             var sensor = Obj("Sensor", 0f, -0.55f, stack.transform);
             Box(sensor, 0.8f, 0.1f, true);
-            Add<StackableBoxSensor>(sensor, "_resetPositionTransform", Obj("StackReset", 3f, 2.5f).transform);
-            var replay = Obj("PushZone", 3f, 1f, null, null, "BoxPuzzle");
+            Add<StackableBoxSensor>(sensor, "_resetPositionTransform", Obj("StackReset", -3f, 2.5f).transform);
+            var replay = Obj("PushZone", -3f, 1f, null, null, "BoxPuzzle");
             Box(replay, 4f, 2f, true);
             Add<ReplayZone>(replay, "ZoneMode", ReplayMode.PhysicsOnly);
             var door = Door("Door", 11f);

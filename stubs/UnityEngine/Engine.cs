@@ -133,6 +133,9 @@ namespace UnityEngine
 
         private static void Step()
         {
+            // Input callbacks run inside the engine's frame, so what they destroy is gone before the
+            // next physics step; the host types input between frames, so finish those destroys first.
+            ProcessDestroyQueue();
             Time.frameCount++;
             float unscaled = FrameTime;
             float scaled = unscaled * Time.timeScale;

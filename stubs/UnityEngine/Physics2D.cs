@@ -361,19 +361,20 @@ namespace UnityEngine
             foreach (var rb in bodies)
             {
                 rb._stepVelocity = rb.linearVelocity;
-                if (rb.bodyType == RigidbodyType2D.Dynamic)
+                if (rb._moveTarget.HasValue)
+                {
+                    // A move is not affected by gravity or drag, and a body keeps its own velocity.
+                    rb._stepVelocity = (rb._moveTarget.Value - rb.position) / dt;
+                    rb.position = rb._moveTarget.Value;
+                }
+                else if (rb.bodyType == RigidbodyType2D.Dynamic)
                 {
                     rb.linearVelocity += (gravity * rb.gravityScale + rb._force / rb.mass) * dt;
                     rb.linearVelocity *= 1f / (1f + dt * rb.linearDamping);
                     if ((rb.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) rb.linearVelocity = new Vector2(0f, rb.linearVelocity.y);
                     if ((rb.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) rb.linearVelocity = new Vector2(rb.linearVelocity.x, 0f);
                     rb._stepVelocity = rb.linearVelocity;
-                    rb.position = rb._moveTarget ?? rb.position + rb.linearVelocity * dt;
-                }
-                else if (rb._moveTarget.HasValue)
-                {
-                    rb._stepVelocity = (rb._moveTarget.Value - rb.position) / dt;
-                    rb.position = rb._moveTarget.Value;
+                    rb.position += rb.linearVelocity * dt;
                 }
                 else if (rb.bodyType == RigidbodyType2D.Kinematic)
                 {
