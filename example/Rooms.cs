@@ -363,6 +363,7 @@ namespace Example
             Sprite(stack, new Color(0.7f, 0.5f, 0.3f));
             Body(stack, RigidbodyType2D.Dynamic, 5f);
             stack.AddComponent<ResettableObject>();
+            Add<MaterializeController>(stack, "_duration", 0.2f);
             var sensor = Obj("Sensor", 0f, -0.55f, stack.transform);
             Box(sensor, 0.8f, 0.1f, true);
             Add<StackableBoxSensor>(sensor, "_resetPositionTransform", Obj("StackReset", -3f, 2.5f).transform);
