@@ -148,6 +148,7 @@ namespace Example
             var capsule = go.AddComponent<CapsuleCollider2D>();
             capsule.size = new Vector2(0.8f, 1.8f);
             capsule.offset = new Vector2(0f, 0.9f);
+            capsule.sharedMaterial = new PhysicsMaterial2D { name = "NoFriction", friction = 0f };
             go.AddComponent<FixedJoint2D>();
             var visual = Obj("Visual", 0f, 0f, go.transform);
             Sprite(visual, color);

@@ -240,7 +240,7 @@ namespace Zenravo.Tests
             Assert.Equal(crate.position.y + 1f, box.position.y, 1);
 
             WalkTo(crate.position.x + 1f);
-            Type("press interact", "move 1 0", "wait 60", "release interact", "move 0 0");
+            Type("press interact", "move 1 0", "wait 90", "release interact", "move 0 0");
             Assert.True(Logged("[StackableBox] Sensor touched Ground. Resetting parent box."));
             for (int i = 0; i < 60 && Vector3.Distance(box.position, reset) > 0.05f; i++) Engine.Frame();
             Assert.True(Vector3.Distance(box.position, reset) <= 0.05f, $"box at {box.position}, reset point {reset}");

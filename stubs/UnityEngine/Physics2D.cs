@@ -1,6 +1,7 @@
 // Stand-in for the engine's 2D physics, kept plain: bodies move under gravity each fixed step,
 // dynamic bodies are pushed out of the solid colliders they overlap (shapes resolved as
-// unrotated boxes), joints hold their bodies, and trigger and collision messages go to both
+// unrotated boxes) and slowed by the friction of what they rest on, joints hold their bodies,
+// and trigger and collision messages go to both
 // objects. Queries (raycast, overlaps, box cast) hit triggers, as the engine does by default.
 using System;
 using System.Collections.Generic;
@@ -55,10 +56,20 @@ namespace UnityEngine
         internal bool InPhysics => !_destroyed && simulated && IsLive && !gameObject.IsAsset;
     }
 
+    /// <summary>Surface friction; a collider without one has the engine's default of 0.4.</summary>
+    public class PhysicsMaterial2D : Object
+    {
+        public float friction = 0.4f;
+        public float bounciness;
+    }
+
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
         public bool isTrigger;
+        public PhysicsMaterial2D sharedMaterial;
+
+        internal float Friction => sharedMaterial ? sharedMaterial.friction : 0.4f;
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
 
@@ -386,7 +397,9 @@ namespace UnityEngine
 
             ApplyJoints();
             var solids = _colliders.Where(c => c.InPhysics && !c.isTrigger).ToList();
-            for (int i = 0; i < 4; i++) Resolve(solids);
+            var supports = new Dictionary<Rigidbody2D, Collider2D>();
+            for (int i = 0; i < 4; i++) Resolve(solids, supports);
+            ApplyFriction(supports, dt);
             PullFixedJointOwners();
             SendContacts();
         }
@@ -442,7 +455,7 @@ namespace UnityEngine
             }
         }
 
-        private static void Resolve(List<Collider2D> solids)
+        private static void Resolve(List<Collider2D> solids, Dictionary<Rigidbody2D, Collider2D> supports)
         {
             for (int i = 0; i < solids.Count; i++)
             {
@@ -460,7 +473,29 @@ namespace UnityEngine
                     float share = aMoves && bMoves ? rb.mass / (ra.mass + rb.mass) : (aMoves ? 1f : 0f);
                     if (aMoves) Push(ra, push * share, push.normalized);
                     if (bMoves) Push(rb, -push * (1f - share), -push.normalized);
+                    if (aMoves && push.y > 0f) supports[ra] = b;
+                    if (bMoves && push.y < 0f) supports[rb] = a;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A body resting on a surface loses sliding speed relative to it at friction times
+        /// gravity, the two frictions mixed as their geometric mean.
+        /// </summary>
+        private static void ApplyFriction(Dictionary<Rigidbody2D, Collider2D> supports, float dt)
+        {
+            var held = new HashSet<Rigidbody2D>(_joints.OfType<FixedJoint2D>().Where(j => j.IsLive && j._captured != null).Select(j => j._captured));
+            foreach (var pair in supports)
+            {
+                var body = pair.Key;
+                if (held.Contains(body)) continue;
+                var support = pair.Value;
+                var own = body.GetComponentInChildren<Collider2D>();
+                float friction = (float)Math.Sqrt(support.Friction * (own ? own.Friction : 0.4f));
+                float supportX = support.attachedRigidbody ? support.attachedRigidbody._stepVelocity.x : 0f;
+                float slide = Mathf.MoveTowards(body.linearVelocity.x - supportX, 0f, friction * Math.Abs(gravity.y) * body.gravityScale * dt);
+                body.linearVelocity = new Vector2(supportX + slide, body.linearVelocity.y);
             }
         }
 
