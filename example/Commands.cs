@@ -68,10 +68,10 @@ namespace Example
         public static string Look()
         {
             var text = new StringBuilder();
-            text.AppendLine($"--- frame {Time.frameCount}, {Time.time:F2}s");
+            text.AppendLine($"--- frame {Time.frameCount}, {Time.time:F2}s, time scale {Time.timeScale}");
             foreach (var ui in UnityEngine.Object.FindObjectsByType<TextMeshProUGUI>().Where(t => t.isActiveAndEnabled && t.text.Length > 0))
             {
-                text.AppendLine($"[{ui.name}] {ui.text}");
+                text.AppendLine($"[{ui.name}] {ui.text}" + (ui.color != Color.white ? $" {ui.color}" : ""));
             }
             var player = GameObject.Find("Player");
             if (player == null) return text.ToString();
@@ -81,6 +81,10 @@ namespace Example
                 .Where(sr => sr.enabled && sr.transform.root != player.transform && Vector2.Distance(sr.transform.position, at) < 12f)
                 .OrderBy(sr => sr.transform.position.x);
             foreach (var sr in near) text.AppendLine($"  {sr.name} {sr.transform.position} {sr.color}");
+            foreach (var line in UnityEngine.Object.FindObjectsByType<LineRenderer>().Where(l => l.enabled && l.positionCount > 1 && l.transform.parent == null))
+            {
+                text.AppendLine($"  {line.name} line {line.GetPosition(0)} to {line.GetPosition(line.positionCount - 1)}");
+            }
             return text.ToString();
         }
     }
