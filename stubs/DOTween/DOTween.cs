@@ -118,7 +118,7 @@ namespace DG.Tweening
     public static class DOVirtual
     {
         /// <summary>Calls callback after delay seconds; like DOTween, on unscaled time unless
-        /// ignoreTimeScale is false. Kill it through SetId/SetTarget.</summary>
+        /// ignoreTimeScale is false. Kill it through SetId.</summary>
         public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
         {
             var tween = new Tweener(delay, null)

@@ -8,7 +8,6 @@ namespace DG.Tweening
     {
         Linear,
         InSine,
-        OutSine,
         InOutSine,
         OutQuad,
         InBack,
@@ -29,11 +28,5 @@ namespace DG.Tweening
     {
         /// <summary>Euler angles, each axis the short way round (never more than 180°).</summary>
         Fast,
-        /// <summary>Euler angles, the full difference even beyond 360°.</summary>
-        FastBeyond360,
-        /// <summary>Adds the given euler rotation around world axes.</summary>
-        WorldAxisAdd,
-        /// <summary>Adds the given euler rotation around local axes.</summary>
-        LocalAxisAdd,
     }
 }

@@ -32,27 +32,10 @@ namespace DG.Tweening
 
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
-            switch (mode)
-            {
-                case RotateMode.LocalAxisAdd:
-                {
-                    Quaternion from = target.localRotation;
-                    return Add(target, duration, (e, k) => target.localRotation = from * Quaternion.Euler(endValue * (k + e)));
-                }
-                case RotateMode.WorldAxisAdd:
-                {
-                    Quaternion from = target.rotation;
-                    return Add(target, duration, (e, k) => target.rotation = Quaternion.Euler(endValue * (k + e)) * from);
-                }
-                default:
-                {
-                    Vector3 from = target.localEulerAngles;
-                    Vector3 change = endValue - from;
-                    if (mode == RotateMode.Fast)
-                        change = new Vector3(ShortWay(change.x), ShortWay(change.y), ShortWay(change.z));
-                    return Add(target, duration, (e, k) => target.localRotation = Quaternion.Euler(from + change * (k + e)));
-                }
-            }
+            Vector3 from = target.localEulerAngles;
+            Vector3 change = endValue - from;
+            change = new Vector3(ShortWay(change.x), ShortWay(change.y), ShortWay(change.z));
+            return Add(target, duration, (e, k) => target.localRotation = Quaternion.Euler(from + change * (k + e)));
         }
 
         /// <summary>Shakes localPosition in the XY plane around where it was at creation (random

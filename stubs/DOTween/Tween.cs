@@ -91,7 +91,6 @@ namespace DG.Tweening
             {
                 case Ease.Linear: return t;
                 case Ease.InSine: return 1f - MathF.Cos(t * HalfPi);
-                case Ease.OutSine: return MathF.Sin(t * HalfPi);
                 case Ease.InOutSine: return -0.5f * (MathF.Cos(MathF.PI * t) - 1f);
                 case Ease.InBack: return t * t * ((BackOvershoot + 1f) * t - BackOvershoot);
                 case Ease.OutBack:

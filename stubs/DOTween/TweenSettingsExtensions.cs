@@ -1,5 +1,5 @@
 // Stand-in for DOTween's TweenSettingsExtensions: the chained setters (SetEase, SetLoops, OnComplete,
-// SetId, SetUpdate, SetTarget). Each returns the tween it was called on.
+// SetId). Each returns the tween it was called on.
 namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
@@ -29,19 +29,6 @@ namespace DG.Tweening
         public static T SetId<T>(this T t, object id) where T : Tween
         {
             if (t != null) t.id = id;
-            return t;
-        }
-
-        /// <summary>true: the tween runs on unscaled time.</summary>
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t != null) t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null) t.target = target;
             return t;
         }
     }

@@ -12,8 +12,6 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        private enum Phase { Fixed, Update, End }
-
         private const BindingFlags InstanceMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private static readonly List<GameObject> _objects = new List<GameObject>();
@@ -110,9 +108,6 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Step();
         }
 
-        /// <summary>Runs frames until the given unscaled seconds have passed.</summary>
-        public static void Seconds(float seconds) => Frame(Mathf.CeilToInt(seconds / FrameTime - 0.001f));
-
         /// <summary>Destroys every object and restores time, random seed, tweens and audio.</summary>
         public static void Reset()
         {
@@ -150,21 +145,16 @@ namespace UnityEngine
             {
                 _fixedAccumulator -= Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
-                Time.inFixedTimeStep = true;
                 CallAll("FixedUpdate");
                 Physics2D.Step(Time.fixedDeltaTime);
-                StepCoroutines(Phase.Fixed);
-                Time.fixedTime += Time.fixedDeltaTime;
-                Time.inFixedTimeStep = false;
                 Time.deltaTime = scaled;
                 RunStarts();
             }
 
             CallAll("Update");
-            StepCoroutines(Phase.Update);
+            StepCoroutines();
             CallAll("LateUpdate");
             DG.Tweening.DOTween.ManualUpdate(scaled, unscaled);
-            StepCoroutines(Phase.End);
             ProcessDestroyQueue();
         }
 
@@ -231,7 +221,7 @@ namespace UnityEngine
             && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null;
 
         private static bool IsSerialized(FieldInfo f) =>
-            !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.DeclaringType.Assembly == typeof(Engine).Assembly);
+            !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.DeclaringType.Assembly == typeof(Engine).Assembly);
 
         // ---- lifecycle ----
 
@@ -399,12 +389,11 @@ namespace UnityEngine
                 }
                 co.Waiting = y;
                 if (y is WaitForSeconds w) co.ResumeAt = Time.time + w.Seconds;
-                else if (y is WaitForSecondsRealtime r) co.ResumeAt = Time.unscaledTime + r.Seconds;
                 return;
             }
         }
 
-        private static void StepCoroutines(Phase phase)
+        private static void StepCoroutines()
         {
             foreach (var co in _coroutines.ToArray())
             {
@@ -414,21 +403,18 @@ namespace UnityEngine
                     _coroutines.Remove(co);
                     continue;
                 }
-                if (phase == Phase.Update && co.SteppedFrame == Time.frameCount) continue;
-                if (IsReady(co, phase)) Advance(co);
+                if (co.SteppedFrame == Time.frameCount) continue;
+                if (IsReady(co)) Advance(co);
             }
         }
 
-        private static bool IsReady(Coroutine co, Phase phase)
+        private static bool IsReady(Coroutine co)
         {
             switch (co.Waiting)
             {
-                case WaitForFixedUpdate _: return phase == Phase.Fixed;
-                case WaitForEndOfFrame _: return phase == Phase.End;
-                case WaitForSeconds _: return phase == Phase.Update && Time.time >= co.ResumeAt;
-                case WaitForSecondsRealtime _: return phase == Phase.Update && Time.unscaledTime >= co.ResumeAt;
-                case Coroutine inner: return phase == Phase.Update && inner.Done;
-                default: return phase == Phase.Update;
+                case WaitForSeconds _: return Time.time >= co.ResumeAt;
+                case Coroutine inner: return inner.Done;
+                default: return true;
             }
         }
 
@@ -601,11 +587,8 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
 
         public static float timeScale
         {
@@ -615,7 +598,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
             _timeScale = 1f;
@@ -629,12 +612,10 @@ namespace UnityEngine
         public static void LogError(object message, Object context = null) => Engine.Write("Error: " + message);
         public static void LogException(Exception exception, Object context = null) => Engine.Write($"Exception: {exception.GetType().Name}: {exception.Message}\n{exception.StackTrace}");
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
     }
 
     public static class Application
     {
         public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
     }
 }

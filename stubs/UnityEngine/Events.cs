@@ -15,8 +15,6 @@ namespace UnityEngine.Events
         private List<UnityAction> _calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
 
         public void Invoke()
         {
@@ -30,8 +28,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => _calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
 
         public void Invoke(T0 arg0)
         {

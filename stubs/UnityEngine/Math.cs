@@ -18,7 +18,6 @@ namespace UnityEngine
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 up => new Vector2(0f, 1f);
         public static Vector2 down => new Vector2(0f, -1f);
-        public static Vector2 left => new Vector2(-1f, 0f);
         public static Vector2 right => new Vector2(1f, 0f);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
@@ -74,16 +73,12 @@ namespace UnityEngine
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -246,8 +241,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Epsilon = float.Epsilon;
 
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Abs(float f) => Math.Abs(f);
@@ -263,12 +256,9 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -320,13 +310,6 @@ namespace UnityEngine
         public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color grey => gray;
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
-
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
 
         public static bool operator ==(Color x, Color y) => Math.Abs(x.r - y.r) < 1E-05f && Math.Abs(x.g - y.g) < 1E-05f && Math.Abs(x.b - y.b) < 1E-05f && Math.Abs(x.a - y.a) < 1E-05f;
         public static bool operator !=(Color x, Color y) => !(x == y);
@@ -343,10 +326,6 @@ namespace UnityEngine
         public Vector3 size;
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-
-        public Vector3 extents => size * 0.5f;
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
     }
 
     public static class Random
@@ -371,8 +350,6 @@ namespace UnityEngine
 
         /// <summary>Layer index by the name the project's TagManager gives it, or -1.</summary>
         public static int NameToLayer(string layerName) => Array.IndexOf(ProjectSettings.Layers, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? ProjectSettings.Layers[layer] : "";
 
         public static int GetMask(params string[] layerNames)
         {

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value; }
 
-        public int GetInstanceID() => _id;
-
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -37,15 +35,12 @@ namespace UnityEngine
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj, float t = 0f) => Engine.QueueDestroy(obj);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Engine.Clone(original, parent, true, position, rotation);
 
-        public static T FindFirstObjectByType<T>() where T : Object => Engine.AllComponents().OfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>() where T : Object => Engine.AllComponents().OfType<T>().ToArray();
     }
 
@@ -215,7 +210,6 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -250,15 +244,6 @@ namespace UnityEngine
         internal readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float Seconds;
-        public WaitForSecondsRealtime(float seconds) { Seconds = seconds; }
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public class UnityException : Exception
     {

@@ -23,7 +23,6 @@ namespace UnityEngine
         public float mass = 1f;
         public float gravityScale = 1f;
         public float linearDamping;
-        public float angularDamping = 0.05f;
         public Vector2 linearVelocity;
         public float angularVelocity;
         public RigidbodyConstraints2D constraints;
@@ -31,8 +30,6 @@ namespace UnityEngine
         [NonSerialized] internal Vector2 _force;
         [NonSerialized] internal Vector2? _moveTarget;
         [NonSerialized] internal Vector2 _stepVelocity;
-
-        public bool isKinematic => bodyType == RigidbodyType2D.Kinematic;
 
         public Vector2 position
         {
@@ -60,7 +57,6 @@ namespace UnityEngine
     public class PhysicsMaterial2D : Object
     {
         public float friction = 0.4f;
-        public float bounciness;
     }
 
     public abstract class Collider2D : Behaviour
@@ -125,12 +121,9 @@ namespace UnityEngine
         }
     }
 
-    public enum CapsuleDirection2D { Vertical, Horizontal }
-
     public class CapsuleCollider2D : Collider2D
     {
         public Vector2 size = new Vector2(0.5f, 1f);
-        public CapsuleDirection2D direction;
 
         internal override void GetBox(out Vector2 min, out Vector2 max)
         {
@@ -192,7 +185,6 @@ namespace UnityEngine
     public struct JointMotor2D
     {
         public float motorSpeed;
-        public float maxMotorTorque;
     }
 
     /// <summary>Holds the body's anchor at its distance from the connected body's anchor.</summary>
@@ -213,8 +205,6 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
-        public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
-        public Transform transform => collider ? collider.transform : null;
 
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -228,8 +218,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         public Vector2 relativeVelocity { get; internal set; }
@@ -240,7 +228,6 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector2 gravity = new Vector2(0f, -9.81f);
-        public static bool queriesHitTriggers = true;
 
         private const float ContactMargin = 0.02f;
         private static readonly List<Collider2D> _colliders = new List<Collider2D>();
@@ -276,7 +263,7 @@ namespace UnityEngine
         // ---- queries ----
 
         private static IEnumerable<Collider2D> Candidates(int layerMask) =>
-            _colliders.Where(c => c.InPhysics && ((1 << c.gameObject.layer) & layerMask) != 0 && (queriesHitTriggers || !c.isTrigger)).ToList();
+            _colliders.Where(c => c.InPhysics && ((1 << c.gameObject.layer) & layerMask) != 0).ToList();
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -600,7 +587,6 @@ namespace UnityEngine
             return new Collision2D
             {
                 collider = other,
-                otherCollider = self,
                 relativeVelocity = otherV - selfV,
                 contacts = new[] { new ContactPoint2D { point = point, normal = normal } }
             };

@@ -25,15 +25,11 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
     }
 
     public class LineRenderer : Renderer
     {
         private Vector3[] _positions = new Vector3[0];
-
-        public float startWidth = 0.1f;
-        public float endWidth = 0.1f;
 
         public int positionCount
         {
@@ -120,14 +116,10 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetBool(int id, bool value) => _parameters[id] = value;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public float GetFloat(string name) => _parameters.TryGetValue(StringToHash(name), out var v) ? (float)v : 0f;
-        public bool GetBool(string name) => _parameters.TryGetValue(StringToHash(name), out var v) && (bool)v;
     }
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5f;
-
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main
         {
@@ -148,6 +140,5 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 }

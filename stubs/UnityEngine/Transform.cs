@@ -116,13 +116,9 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
-
-        public void Translate(Vector3 translation) => position += translation;
     }
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchoredPosition;
-        public Vector2 sizeDelta;
     }
 }
