@@ -5,6 +5,7 @@ using System.Text;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -72,6 +73,10 @@ namespace Example
             foreach (var ui in UnityEngine.Object.FindObjectsByType<TextMeshProUGUI>().Where(t => t.isActiveAndEnabled && t.text.Length > 0))
             {
                 text.AppendLine($"[{ui.name}] {ui.text}" + (ui.color != Color.white ? $" {ui.color}" : ""));
+            }
+            foreach (var image in UnityEngine.Object.FindObjectsByType<Image>().Where(i => i.isActiveAndEnabled && i.sprite != null))
+            {
+                text.AppendLine($"[{image.name}] image {image.sprite.name}");
             }
             var player = GameObject.Find("Player");
             if (player == null) return text.ToString();
