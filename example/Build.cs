@@ -68,7 +68,6 @@ namespace Example
             var go = Obj(name, x, y, parent, layer);
             Box(go, width, height);
             Sprite(go, Color.gray);
-            go.transform.localScale = Vector3.one;
             return go;
         }
 

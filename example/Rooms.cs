@@ -237,7 +237,6 @@ namespace Example
             var door = Door("Door", 9f);
             Plate("Plate", 6f, 0.1f, PressurePlate.FilterType.Everything, Signal("PlateSignal", door.AddSignal, door.RemoveSignal));
 
-            Solid("Ground", 13f, -0.5f, 2f, 1f).SetActive(false);
             var lift = Solid("Lift", 13f, -0.25f, 2f, 0.5f, null, "MovingPlatform");
             Body(lift, RigidbodyType2D.Kinematic);
             var platform = Add<PlatformController>(lift, "_moveOffset", new Vector3(0f, 3f, 0f), "_moveSpeed", 2f);
