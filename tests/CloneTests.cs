@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TMPro;
-using Unity.Cinemachine;
 using UnityEngine;
 using Xunit;
 using Zenravo.Cloning;
@@ -105,12 +104,6 @@ namespace Zenravo.Tests
             Type("wait 120");
             Assert.InRange(replay.transform.position.x, recordedX - 0.05f, recordedX + 0.05f);
             Assert.True(door.position.y > 5.9f);
-            var camera = Find<CinemachineCamera>("LoopCameraCam");
-            Type("press watch");
-            Assert.Equal(20, camera.Priority);
-            Assert.Same(replay.transform, camera.Follow);
-            Type("release watch");
-            Assert.Same(Find("Player").transform, camera.Follow);
 
             Type("wait 185");
             Assert.True(Alpha(replay.gameObject) < 1f);

@@ -15,7 +15,7 @@ namespace DG.Tweening
         {
             float from = getter();
             float change = endValue - from;
-            return Add(new Tweener(duration, (e, k) => setter(from + change * (k + e))));
+            return Add(new Tweener(duration, e => setter(from + change * e)));
         }
 
         /// <summary>Kills, without completing, the tweens whose id or target is targetOrId; gives how many.</summary>
@@ -26,7 +26,7 @@ namespace DG.Tweening
             foreach (Tween tween in _tweens)
             {
                 if (!tween.active) continue;
-                if (IdMatches(tween.id, targetOrId) || ReferenceEquals(tween.target, targetOrId))
+                if (ReferenceEquals(tween.id, targetOrId) || ReferenceEquals(tween.target, targetOrId))
                 {
                     tween.active = false;
                     killed++;
@@ -35,26 +35,19 @@ namespace DG.Tweening
             return killed;
         }
 
-        /// <summary>Kills every tween, without completing; gives how many.</summary>
-        public static int KillAll()
+        /// <summary>Kills every tween, without completing.</summary>
+        public static void KillAll()
         {
-            int killed = 0;
-            foreach (Tween tween in _tweens)
-            {
-                if (tween.active) killed++;
-                tween.active = false;
-            }
+            foreach (Tween tween in _tweens) tween.active = false;
             _tweens.Clear();
-            return killed;
         }
 
         /// <summary>Called by the engine loop once per frame, after LateUpdate. Advances every live
-        /// tween (by unscaledDeltaTime if SetUpdate(true)), applies its value, and fires OnComplete
+        /// tween (delayed calls on unscaledDeltaTime), applies its value, and fires OnComplete
         /// after the final value of a finished tween. Tweens whose target was destroyed are killed
         /// silently. Tweens created during this call start on the next one.</summary>
         public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
         {
-            if (_tweens.Count == 0) return;
             foreach (Tween tween in _tweens.ToArray())
             {
                 if (!tween.active) continue;
@@ -104,14 +97,6 @@ namespace DG.Tweening
             {
                 UnityEngine.Debug.LogWarning("DOTween: an error inside a tween callback was caught: " + e);
             }
-        }
-
-        private static bool IdMatches(object id, object targetOrId)
-        {
-            if (id == null) return false;
-            if (ReferenceEquals(id, targetOrId)) return true;
-            // Value ids (strings, numbers) match by value; objects only by reference.
-            return (id is string || id is ValueType) && id.Equals(targetOrId);
         }
     }
 

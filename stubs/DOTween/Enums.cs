@@ -20,8 +20,6 @@ namespace DG.Tweening
         Restart,
         /// <summary>Every other loop plays backwards.</summary>
         Yoyo,
-        /// <summary>Each loop continues from where the previous ended, by the same change.</summary>
-        Incremental,
     }
 
     public enum RotateMode

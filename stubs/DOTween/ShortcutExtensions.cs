@@ -14,7 +14,7 @@ namespace DG.Tweening
         {
             Vector3 from = target.localScale;
             Vector3 change = endValue - from;
-            return Add(target, duration, (e, k) => target.localScale = from + change * (k + e));
+            return Add(target, duration, e => target.localScale = from + change * e);
         }
 
         /// <summary>Tweens localPosition.y only; x and z stay free for others to change.</summary>
@@ -22,10 +22,10 @@ namespace DG.Tweening
         {
             float from = target.localPosition.y;
             float change = endValue - from;
-            return Add(target, duration, (e, k) =>
+            return Add(target, duration, e =>
             {
                 Vector3 position = target.localPosition;
-                position.y = from + change * (k + e);
+                position.y = from + change * e;
                 target.localPosition = position;
             });
         }
@@ -35,7 +35,7 @@ namespace DG.Tweening
             Vector3 from = target.localEulerAngles;
             Vector3 change = endValue - from;
             change = new Vector3(ShortWay(change.x), ShortWay(change.y), ShortWay(change.z));
-            return Add(target, duration, (e, k) => target.localRotation = Quaternion.Euler(from + change * (k + e)));
+            return Add(target, duration, e => target.localRotation = Quaternion.Euler(from + change * e));
         }
 
         /// <summary>Shakes localPosition in the XY plane around where it was at creation (random
@@ -74,7 +74,7 @@ namespace DG.Tweening
             }
             offsets[count - 1] = Vector3.zero;
 
-            return Add(target, duration, (e, k) =>
+            return Add(target, duration, e =>
             {
                 float p = Mathf.Clamp01(e);
                 int i = 0;
@@ -84,8 +84,6 @@ namespace DG.Tweening
                 float u = segmentLength > 0f ? (p - segmentStart) / segmentLength : 1f;
                 Vector3 previous = i == 0 ? Vector3.zero : offsets[i - 1];
                 Vector3 position = start + Vector3.LerpUnclamped(previous, offsets[i], u);
-                if (snapping)
-                    position = new Vector3(Mathf.RoundToInt(position.x), Mathf.RoundToInt(position.y), Mathf.RoundToInt(position.z));
                 target.localPosition = position;
             });
         }
@@ -94,7 +92,7 @@ namespace DG.Tweening
         /// gives how many.</summary>
         public static int DOKill(this Component target) => DOTween.Kill(target);
 
-        private static Tweener Add(Transform target, float duration, System.Action<float, int> apply) =>
+        private static Tweener Add(Transform target, float duration, System.Action<float> apply) =>
             DOTween.Add(new Tweener(duration, apply) { target = target });
 
         private static float ShortWay(float degrees)

@@ -28,8 +28,8 @@ namespace DG.Tweening
         }
 
         /// <summary>Sets the animated value: easedPosition is 0 at the start value and 1 at the end
-        /// value (it may overshoot); increments is how many whole changes an Incremental loop adds.</summary>
-        internal abstract void Apply(float easedPosition, int increments);
+        /// value (it may overshoot).</summary>
+        internal abstract void Apply(float easedPosition);
 
         /// <summary>Moves time on and applies the value; true when the last loop has ended (the final
         /// value is then applied, and the callbacks are left to the caller).</summary>
@@ -63,21 +63,21 @@ namespace DG.Tweening
         private void ApplyAt(int loopIndex, float position)
         {
             if (loopType == LoopType.Yoyo && loopIndex % 2 == 1) position = 1f - position;
-            Apply(EaseManager.Evaluate(ease, position), loopType == LoopType.Incremental ? loopIndex : 0);
+            Apply(EaseManager.Evaluate(ease, position));
         }
     }
 
     /// <summary>A tween that drives a value.</summary>
     public class Tweener : Tween
     {
-        private readonly Action<float, int> _apply;
+        private readonly Action<float> _apply;
 
-        internal Tweener(float duration, Action<float, int> apply) : base(duration)
+        internal Tweener(float duration, Action<float> apply) : base(duration)
         {
             _apply = apply;
         }
 
-        internal override void Apply(float easedPosition, int increments) => _apply?.Invoke(easedPosition, increments);
+        internal override void Apply(float easedPosition) => _apply?.Invoke(easedPosition);
     }
 
     internal static class EaseManager

@@ -1,7 +1,5 @@
 // Stand-in for FMOD for Unity's EventReference: names an FMOD event by its path (event:/...).
 using System;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace FMODUnity
 {
@@ -9,17 +7,12 @@ namespace FMODUnity
     public struct EventReference
     {
         public string Path;
-        public Guid Guid;
 
         /// <summary>True when no event is named (empty path).</summary>
         public bool IsNull => string.IsNullOrEmpty(Path);
 
-        /// <summary>A reference to the event at path, with a Guid derived from the path.</summary>
-        public static EventReference Find(string path) => new EventReference
-        {
-            Path = path,
-            Guid = string.IsNullOrEmpty(path) ? Guid.Empty : new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path))),
-        };
+        /// <summary>A reference to the event at path.</summary>
+        public static EventReference Find(string path) => new EventReference { Path = path };
 
         public override string ToString() => Path ?? "";
     }

@@ -32,7 +32,6 @@ namespace FMODUnity
             public bool Playing;
             public bool Released;
             public Transform AttachedTo;
-            public Rigidbody2D AttachedBody;
         }
 
         private static readonly Dictionary<int, Instance> _instances = new Dictionary<int, Instance>();
@@ -77,13 +76,11 @@ namespace FMODUnity
         /// <summary>The instance takes the transform's position each time it starts.</summary>
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody2D rigidBody2D)
         {
-            if (!_instances.TryGetValue(instance.handle, out Instance state) || state.Released) return;
-            state.AttachedTo = transform;
-            state.AttachedBody = rigidBody2D;
+            Instance state = Live(instance.handle);
+            if (state != null) state.AttachedTo = transform;
         }
 
-        internal static bool IsLive(int handle) =>
-            _instances.TryGetValue(handle, out Instance state) && !state.Released;
+        internal static bool IsLive(int handle) => Live(handle) != null;
 
         private static Instance Live(int handle) =>
             _instances.TryGetValue(handle, out Instance state) && !state.Released ? state : null;

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public static implicit operator PropertyName(string name) => new PropertyName(name);
 
-        public static bool IsNullOrEmpty(PropertyName prop) => string.IsNullOrEmpty(prop._name);
-
         public bool Equals(PropertyName other) => string.Equals(_name ?? "", other._name ?? "", StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is PropertyName other && Equals(other);
         public override int GetHashCode() => (_name ?? "").GetHashCode();

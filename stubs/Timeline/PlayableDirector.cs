@@ -17,37 +17,19 @@ namespace UnityEngine.Playables
 
         public PlayState state { get; private set; } = PlayState.Paused;
 
-        private double _time;
-        /// <summary>Markers after the time (and at it, when it was set directly) are still to come.</summary>
-        private double _notifiedUpTo;
-        private bool _includeNotifiedUpTo = true;
+        /// <summary>Markers after this time are still to come.</summary>
+        private double _notifiedUpTo = -1;
         private readonly Dictionary<PropertyName, Object> _references = new Dictionary<PropertyName, Object>();
 
-        /// <summary>Current time in seconds. Setting it jumps there: markers before it are skipped,
-        /// markers at it fire on the next update.</summary>
-        public double time
-        {
-            get => _time;
-            set
-            {
-                _time = value;
-                _notifiedUpTo = value;
-                _includeNotifiedUpTo = true;
-            }
-        }
+        /// <summary>Current time in seconds.</summary>
+        public double time { get; private set; }
 
         /// <summary>Restarts from 0 and plays.</summary>
         public void Play()
         {
             time = 0;
+            _notifiedUpTo = -1;
             state = PlayState.Playing;
-        }
-
-        /// <summary>Stops and rewinds to 0.</summary>
-        public void Stop()
-        {
-            state = PlayState.Paused;
-            time = 0;
         }
 
         public void SetReferenceValue(PropertyName id, Object value)
@@ -66,11 +48,9 @@ namespace UnityEngine.Playables
             if (state != PlayState.Playing) return;
 
             double from = _notifiedUpTo;
-            bool includeFrom = _includeNotifiedUpTo;
-            double to = _time + Time.deltaTime;
-            _time = to;
+            double to = time + Time.deltaTime;
+            time = to;
             _notifiedUpTo = to;
-            _includeNotifiedUpTo = false;
 
             double end = 0;
             if (playableAsset != null)
@@ -79,19 +59,18 @@ namespace UnityEngine.Playables
                 foreach (Marker marker in playableAsset.markerTrack.GetMarkers())
                 {
                     if (marker.time > end) end = marker.time;
-                    bool passed = (marker.time > from || (includeFrom && marker.time == from)) && marker.time <= to;
-                    if (passed && marker is INotification notification)
+                    if (marker.time > from && marker.time <= to && marker is INotification notification)
                     {
                         Notify(notification);
-                        // A receiver that stopped, restarted or moved the director ends this pass.
-                        if (state != PlayState.Playing || _time != to) return;
+                        // A receiver that restarted the director ends this pass.
+                        if (time != to) return;
                     }
                 }
             }
 
-            if (_time >= end)
+            if (time >= end)
             {
-                _time = end;
+                time = end;
                 state = PlayState.Paused;
             }
         }

@@ -14,7 +14,6 @@ namespace UnityEngine.Timeline
     public class MarkerTrack
     {
         private readonly List<Marker> _markers = new List<Marker>();
-        internal TimelineAsset owner;
 
         public T CreateMarker<T>(double time) where T : Marker, new()
         {
@@ -23,7 +22,6 @@ namespace UnityEngine.Timeline
             int index = _markers.Count;
             while (index > 0 && _markers[index - 1].time > time) index--;
             _markers.Insert(index, marker);
-            if (owner != null && owner.duration < time) owner.duration = time;
             return marker;
         }
 
@@ -33,15 +31,9 @@ namespace UnityEngine.Timeline
 
     public class TimelineAsset : ScriptableObject
     {
-        /// <summary>Length in seconds; raised to each new marker's time, so by default it is the
-        /// last marker's time. Set it higher to keep playing past the last marker.</summary>
+        /// <summary>Length in seconds; the director plays at least to the last marker.</summary>
         public double duration;
 
-        public MarkerTrack markerTrack { get; }
-
-        public TimelineAsset()
-        {
-            markerTrack = new MarkerTrack { owner = this };
-        }
+        public MarkerTrack markerTrack { get; } = new MarkerTrack();
     }
 }

@@ -49,7 +49,7 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Sets a serialized field, an auto-property's backing field or a property.</summary>
+        /// <summary>Sets a serialized field or an auto-property's backing field.</summary>
         public static T Set<T>(T target, string member, object value)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
@@ -58,12 +58,6 @@ namespace UnityEngine
                 if (f != null)
                 {
                     f.SetValue(target, Convert(value, f.FieldType));
-                    return target;
-                }
-                var p = t.GetProperty(member, InstanceMembers);
-                if (p != null && p.CanWrite)
-                {
-                    p.SetValue(target, Convert(value, p.PropertyType));
                     return target;
                 }
             }
@@ -86,19 +80,6 @@ namespace UnityEngine
         {
             if (value is int i && type == typeof(LayerMask)) return (LayerMask)i;
             if (value is int e && type.IsEnum) return Enum.ToObject(type, e);
-            if (value is IEnumerable items && !(value is string) && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && !type.IsInstanceOfType(value))
-            {
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in items) list.Add(item);
-                return list;
-            }
-            if (value is IEnumerable seq && !(value is string) && type.IsArray && !type.IsInstanceOfType(value))
-            {
-                var src = seq.Cast<object>().ToArray();
-                var arr = Array.CreateInstance(type.GetElementType(), src.Length);
-                for (int k = 0; k < src.Length; k++) arr.SetValue(src[k], k);
-                return arr;
-            }
             return value;
         }
 

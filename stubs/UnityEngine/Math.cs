@@ -34,18 +34,8 @@ namespace UnityEngine
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector2 Reflect(Vector2 direction, Vector2 normal) => direction - 2f * Dot(normal, direction) * normal;
 
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 d = target - current;
-            float m = d.magnitude;
-            if (m <= maxDistanceDelta || m == 0f) return target;
-            return current + d / m * maxDistanceDelta;
-        }
-
-        public static Vector2 ClampMagnitude(Vector2 v, float maxLength) => v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -244,12 +234,9 @@ namespace UnityEngine
 
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int v) => Math.Abs(v);
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] values) { float m = values[0]; foreach (var v in values) m = Max(m, v); return m; }
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : (v > max ? max : v);
         public static int Clamp(int v, int min, int max) => v < min ? min : (v > max ? max : v);
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
@@ -258,7 +245,6 @@ namespace UnityEngine
         public static float Cos(float f) => (float)Math.Cos(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {

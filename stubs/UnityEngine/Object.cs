@@ -36,10 +36,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) => Engine.QueueDestroy(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Engine.Clone(original, parent, true, position, rotation);
 
         public static T[] FindObjectsByType<T>() where T : Object => Engine.AllComponents().OfType<T>().ToArray();
     }
@@ -53,19 +51,15 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             Engine.Register(this);
             transform = (Transform)Engine.AttachComponent(this, typeof(Transform));
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform { get; private set; }
         internal bool IsAsset => transform.root.gameObject._assetRoot;
-        public GameObject gameObject => this;
 
         public string tag
         {

@@ -62,7 +62,6 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
 
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
         public void Emit(int count) => emitted += count;
 
         public struct MainModule
@@ -111,11 +110,8 @@ namespace UnityEngine
         }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => currentState = _names.TryGetValue(stateNameHash, out var n) ? n : stateNameHash.ToString();
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName));
         public void SetFloat(int id, float value) => _parameters[id] = value;
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetBool(int id, bool value) => _parameters[id] = value;
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
     }
 
     public class Camera : Behaviour

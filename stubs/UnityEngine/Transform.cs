@@ -33,6 +33,7 @@ namespace UnityEngine
             return null;
         }
 
+
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -93,9 +94,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {
