@@ -92,14 +92,15 @@ namespace Zenravo.Tests
         public void LeverLocksInputPlaysTheShotsInOrderThenTalksAndShowsItsNote()
         {
             Load("story");
-            WalkTo(14f);
             var cam = Find<CinemachineCamera>("FinaleCam");
             float doorY = Find("ExitDoor").transform.position.y;
+            Type("move 1 0");
+            for (int i = 0; i < 600 && PlayerAt.x < 13.8f; i++) Engine.Frame();
             Type("press interact", "release interact", "wait 5");
             Assert.Equal(100, cam.Priority);
             float x = PlayerAt.x;
-            Type("move 1 0", "wait 30", "move 0 0");
-            Assert.Equal(x, PlayerAt.x, 2);
+            Type("wait 30", "move 0 0", "move 1 0", "wait 30");
+            Assert.True(PlayerAt.x < x + 0.2f, $"walked on to {PlayerAt.x} from {x} during the cutscene");
             Type("wait 120");
             Assert.Equal(10, cam.Priority);
             Assert.True(Find("ExitDoor").transform.position.y > doorY + 0.5f);

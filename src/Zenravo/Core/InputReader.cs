@@ -29,6 +29,7 @@ namespace Zenravo.Core
 
         private bool _gameplayEnabled = true;
         private bool _dialogueEnabled;
+        private bool _moveHeld, _jumpHeld, _interactHeld, _cloneHeld, _watchHeld;
 
         public void EnableGameplayInput()
         {
@@ -38,14 +39,31 @@ namespace Zenravo.Core
 
         public void EnableDialogueInput()
         {
+            CancelHeldGameplayActions();
             _gameplayEnabled = false;
             _dialogueEnabled = true;
         }
 
         public void DisableAllInput()
         {
+            CancelHeldGameplayActions();
             _gameplayEnabled = false;
             _dialogueEnabled = false;
+        }
+
+        /// <summary>
+        /// Turning gameplay off cancels each of its actions still in progress, as disabling an
+        /// action map does, so a held move or button does not keep running.
+        /// </summary>
+        private void CancelHeldGameplayActions()
+        {
+            bool move = _moveHeld, jump = _jumpHeld, interact = _interactHeld, clone = _cloneHeld, watch = _watchHeld;
+            _moveHeld = _jumpHeld = _interactHeld = _cloneHeld = _watchHeld = false;
+            if (move) MoveEvent?.Invoke(Vector2.zero);
+            if (jump) JumpCancelledEvent?.Invoke();
+            if (interact) InteractCancelledEvent?.Invoke();
+            if (clone) CloneCancelledEvent?.Invoke();
+            if (watch) WatchCancelledEvent?.Invoke();
         }
 
         // --- Gameplay actions ---
@@ -56,6 +74,7 @@ namespace Zenravo.Core
         public void OnMove(InputAction.CallbackContext context)
         {
             if (!_gameplayEnabled) return;
+            _moveHeld = context.performed && context.ReadValue<Vector2>() != Vector2.zero;
             if (context.performed) MoveEvent?.Invoke(context.ReadValue<Vector2>());
             else if (context.canceled) MoveEvent?.Invoke(Vector2.zero);
         }
@@ -63,6 +82,7 @@ namespace Zenravo.Core
         public void OnJump(InputAction.CallbackContext context)
         {
             if (!_gameplayEnabled) return;
+            _jumpHeld = context.performed;
             if (context.performed) JumpEvent?.Invoke();
             else if (context.canceled) JumpCancelledEvent?.Invoke();
         }
@@ -70,6 +90,7 @@ namespace Zenravo.Core
         public void OnInteract(InputAction.CallbackContext context)
         {
             if (!_gameplayEnabled) return;
+            _interactHeld = context.performed;
             if (context.performed) InteractEvent?.Invoke();
             else if (context.canceled) InteractCancelledEvent?.Invoke();
         }
@@ -77,6 +98,7 @@ namespace Zenravo.Core
         public void OnClone(InputAction.CallbackContext context)
         {
             if (!_gameplayEnabled) return;
+            _cloneHeld = context.performed;
             if (context.performed) CloneEvent?.Invoke();
             else if (context.canceled) CloneCancelledEvent?.Invoke();
         }
@@ -84,6 +106,7 @@ namespace Zenravo.Core
         public void OnWatch(InputAction.CallbackContext context)
         {
             if (!_gameplayEnabled) return;
+            _watchHeld = context.performed;
             if (context.performed) WatchEvent?.Invoke();
             else if (context.canceled) WatchCancelledEvent?.Invoke();
         }
