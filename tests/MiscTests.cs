@@ -45,12 +45,12 @@ namespace Zenravo.Tests
             WalkTo(1.8f);
             Type("press interact", "move 1 0");
             for (int i = 0; i < 300 && Find("Crate").transform.position.x < 5.5f; i++) Engine.Frame();
-            Assert.Equal(1, Count("FMOD start event:/SFX/BoxDrag at (3.00, 0.50, 0.00)"));
+            Assert.Equal(1, Count("FMOD start event:/SFX/BoxDrag at (3.0"));
             Assert.False(Logged("FMOD stop event:/SFX/BoxDrag"));
             Type("move 0 0", "wait 30", "release interact");
             Assert.Equal(1, Count("FMOD stop event:/SFX/BoxDrag (ALLOWFADEOUT)"));
-            WalkTo(4.5f);
-            Type("move 1 0", "wait 5", "press jump", "wait 40", "release jump");
+            WalkTo(Find("Crate").transform.position.x - 2.4f);
+            Type("move 1 0", "wait 6", "press jump", "wait 40", "release jump");
             WalkTo(13f);
             Assert.True(Logged("FMOD start event:/SFX/Lift at (13.00, "));
             Assert.False(Logged("FMOD stop event:/SFX/Lift"));

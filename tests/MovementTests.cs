@@ -101,8 +101,7 @@ namespace Zenravo.Tests
         {
             Load("start");
             var crate = Find<Rigidbody2D>("Crate");
-            WalkTo(crate.position.x - 1.2f);
-            Type("press interact", "move 1 0", "wait 40");
+            Type("move 1 0", "wait 40", "press interact", "wait 40");
             Assert.Equal(3f, crate.linearVelocity.x, 1);
             float gap = crate.position.x - PlayerAt.x;
 
@@ -239,8 +238,11 @@ namespace Zenravo.Tests
             Assert.False(Logged("Resetting"));
             Assert.Equal(crate.position.y + 1f, box.position.y, 1);
 
-            WalkTo(crate.position.x + 1f);
-            Type("press interact", "move 1 0", "wait 90", "release interact", "move 0 0");
+            // Pushed while the box on it touches the player, the crate still moves at push speed.
+            Type("move -1 0", "wait 40", "move 0 0", "wait 20", "press interact", "move -1 0", "wait 45");
+            float pushed = crate.GetComponent<Rigidbody2D>().linearVelocity.x;
+            Assert.True(pushed < -2.5f, $"crate pushed at {pushed}");
+            Type("move 1 0", "wait 90", "release interact", "move 0 0");
             Assert.True(Logged("[StackableBox] Sensor touched Ground. Resetting parent box."));
             for (int i = 0; i < 60 && Vector3.Distance(box.position, reset) > 0.05f; i++) Engine.Frame();
             Assert.True(Vector3.Distance(box.position, reset) <= 0.05f, $"box at {box.position}, reset point {reset}");

@@ -146,7 +146,7 @@ namespace Zenravo.Tests
             Assert.True(Find("Door").transform.position.y > 5.5f);
 
             WalkTo(crate.position.x - 2.4f);
-            Type("move 1 0", "wait 6", "press jump", "wait 30", "release jump");
+            Type("move 1 0", "wait 6", "press jump", "wait 30", "release jump", "move 0 0", "wait 20");
             WalkTo(13f);
             Type("wait 90");
             Assert.Same(Find("Lift").transform, Find("Player").transform.parent);

@@ -356,6 +356,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             var bodies = _bodies.Where(b => b.InPhysics).ToList();
+            ConnectFixedJoints();
             foreach (var rb in bodies)
             {
                 rb._stepVelocity = rb.linearVelocity;
@@ -391,22 +392,36 @@ namespace UnityEngine
             SendContacts();
         }
 
+        /// <summary>A fixed joint keeps the gap its bodies had when it was connected, before they move.</summary>
+        private static void ConnectFixedJoints()
+        {
+            foreach (var joint in _joints.OfType<FixedJoint2D>())
+            {
+                var rb = joint.GetComponent<Rigidbody2D>();
+                var other = joint.connectedBody;
+                if (!joint.IsLive || other == null) joint._captured = null;
+                else if (joint._captured != other && rb != null)
+                {
+                    joint._captured = other;
+                    joint._offset = other.position - rb.position;
+                }
+            }
+        }
+
+        /// <summary>Bodies held together by a fixed joint do not collide with each other.</summary>
+        private static bool Joined(Rigidbody2D a, Rigidbody2D b) =>
+            _joints.OfType<FixedJoint2D>().Any(j => j._captured != null && j.IsLive && ((j._captured == a && j.GetComponent<Rigidbody2D>() == b) || (j._captured == b && j.GetComponent<Rigidbody2D>() == a)));
+
         private static void ApplyJoints()
         {
             foreach (var joint in _joints.ToList())
             {
                 var rb = joint.GetComponent<Rigidbody2D>();
-                if (joint is FixedJoint2D released && (!joint.IsLive || joint.connectedBody == null)) released._captured = null;
                 if (!joint.IsLive || joint._destroyed || rb == null || !rb.InPhysics) continue;
                 if (joint is FixedJoint2D fixedJoint)
                 {
                     var other = fixedJoint.connectedBody;
-                    if (other == null || !other.InPhysics) continue;
-                    if (fixedJoint._captured != other)
-                    {
-                        fixedJoint._captured = other;
-                        fixedJoint._offset = other.position - rb.position;
-                    }
+                    if (other == null || !other.InPhysics || fixedJoint._captured != other) continue;
                     other.position = rb.position + fixedJoint._offset;
                     other.linearVelocity = rb.linearVelocity;
                 }
@@ -455,11 +470,16 @@ namespace UnityEngine
                     if (ra == rb && ra != null) continue;
                     bool aMoves = ra != null && ra.bodyType == RigidbodyType2D.Dynamic;
                     bool bMoves = rb != null && rb.bodyType == RigidbodyType2D.Dynamic;
-                    if (!aMoves && !bMoves) continue;
+                    if (!aMoves && !bMoves || aMoves && bMoves && Joined(ra, rb)) continue;
                     if (!Penetration(a, b, out Vector2 push)) continue;
                     float share = aMoves && bMoves ? rb.mass / (ra.mass + rb.mass) : (aMoves ? 1f : 0f);
-                    if (aMoves) Push(ra, push * share, push.normalized);
-                    if (bMoves) Push(rb, -push * (1f - share), -push.normalized);
+                    if (aMoves) ra.position += push * share;
+                    if (bMoves) rb.position -= push * (1f - share);
+                    // The speed into the contact is taken off both bodies, shared by mass as the move is.
+                    Vector2 normal = push.normalized;
+                    float into = Vector2.Dot((aMoves ? ra.linearVelocity : Vector2.zero) - (bMoves ? rb.linearVelocity : Vector2.zero), normal);
+                    if (into < 0f && aMoves) ra.linearVelocity -= normal * (into * share);
+                    if (into < 0f && bMoves) rb.linearVelocity += normal * (into * (1f - share));
                     if (aMoves && push.y > 0f) supports[ra] = b;
                     if (bMoves && push.y < 0f) supports[rb] = a;
                 }
@@ -501,13 +521,6 @@ namespace UnityEngine
             return true;
         }
 
-        private static void Push(Rigidbody2D body, Vector2 move, Vector2 normal)
-        {
-            body.position += move;
-            float into = Vector2.Dot(body.linearVelocity, normal);
-            if (into < 0f) body.linearVelocity -= normal * into;
-        }
-
         private static void SendContacts()
         {
             var live = _colliders.Where(c => c.InPhysics).ToList();
@@ -521,7 +534,7 @@ namespace UnityEngine
                     var b = live[j];
                     var ra = a.attachedRigidbody;
                     var rb = b.attachedRigidbody;
-                    if (ra == rb && ra != null) continue;
+                    if (ra == rb && ra != null || ra != null && rb != null && Joined(ra, rb)) continue;
                     bool anyDynamic = (ra != null && ra.bodyType == RigidbodyType2D.Dynamic) || (rb != null && rb.bodyType == RigidbodyType2D.Dynamic);
                     if (!anyDynamic) continue;
                     var key = a._id < b._id ? (a, b) : (b, a);
@@ -580,7 +593,9 @@ namespace UnityEngine
             float gapX = Math.Max(oMin.x - sMax.x, sMin.x - oMax.x);
             float gapY = Math.Max(oMin.y - sMax.y, sMin.y - oMax.y);
             Vector2 delta = (sMin + sMax) * 0.5f - (oMin + oMax) * 0.5f;
-            Vector2 normal = gapY >= gapX ? new Vector2(0f, Math.Sign(delta.y)) : new Vector2(Math.Sign(delta.x), 0f);
+            // A bottom level with a top, within the margin, touches it from above, as a rounded capsule bottom does.
+            bool level = Math.Abs(sMin.y - oMax.y) <= ContactMargin || Math.Abs(oMin.y - sMax.y) <= ContactMargin;
+            Vector2 normal = level || gapY >= gapX ? new Vector2(0f, Math.Sign(delta.y)) : new Vector2(Math.Sign(delta.x), 0f);
             Vector2 point = other.ClosestPoint(self.Center);
             Vector2 selfV = self.attachedRigidbody ? self.attachedRigidbody._stepVelocity : Vector2.zero;
             Vector2 otherV = other.attachedRigidbody ? other.attachedRigidbody._stepVelocity : Vector2.zero;
