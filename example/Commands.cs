@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using TMPro;
+using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -81,11 +82,13 @@ namespace Example
             var player = GameObject.Find("Player");
             if (player == null) return text.ToString();
             Vector3 at = player.transform.position;
-            text.AppendLine($"Player {at}");
+            text.AppendLine($"Player {at} facing {(player.transform.localScale.x < 0f ? "left" : "right")}");
+            var live = UnityEngine.Object.FindObjectsByType<CinemachineCamera>().OrderByDescending(c => c.Priority).FirstOrDefault();
+            if (live != null) text.AppendLine($"Camera {live.name} priority {live.Priority} following {(live.Follow ? live.Follow.name : "nothing")}");
             var near = UnityEngine.Object.FindObjectsByType<SpriteRenderer>()
                 .Where(sr => sr.enabled && sr.transform.root != player.transform && Vector2.Distance(sr.transform.position, at) < 12f)
                 .OrderBy(sr => sr.transform.position.x);
-            foreach (var sr in near) text.AppendLine($"  {sr.name} {sr.transform.position} {sr.color}");
+            foreach (var sr in near) text.AppendLine($"  {sr.name} {sr.transform.position} {sr.color}" + (sr.sprite != null ? $" {sr.sprite.name}" : ""));
             foreach (var line in UnityEngine.Object.FindObjectsByType<LineRenderer>().Where(l => l.enabled && l.positionCount > 1 && l.transform.parent == null))
             {
                 text.AppendLine($"  {line.name} line {line.GetPosition(0)} to {line.GetPosition(line.positionCount - 1)}");

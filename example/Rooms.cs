@@ -228,7 +228,8 @@ namespace Example
         {
             Floor(-6f, 14f);
             Player(0f, 0f);
-            CameraZone("StartZone", 4f, 20f);
+            CameraZone("WestZone", -4.5f, 3f);
+            CameraZone("StartZone", 5.5f, 17f);
             var crate = Obj("Crate", 3f, 0.5f, null, "Pushable", "Pushable");
             Box(crate, 1f, 1f);
             Sprite(crate, new Color(0.6f, 0.4f, 0.2f));
@@ -397,9 +398,17 @@ namespace Example
             Floor(-6f, 20f);
             Player(0f, 0f);
             var exitDoor = Door("ExitDoor", 18f);
-            Add<GameManager>(Obj("Progress", 0f, 0f), "_requiredPuzzles", 2, "_finalDoor", exitDoor,
+            var gameManager = Add<GameManager>(Obj("Progress", 0f, 0f), "_requiredPuzzles", 2, "_finalDoor", exitDoor,
                 "_storyProgressTexts", new[] { "The lab was quiet when I woke.", "The generator hums again.", "The door to the core is open." },
                 "_storyDialogues", new[] { Talk(Line("Me", "I should find out what happened here.")) });
+            foreach (var (name, x) in new[] { ("SwitchA", -2f), ("SwitchB", -4f) })
+            {
+                var button = Interactable(name, x, 0.5f, null, Color.white);
+                var puzzleButton = Add<PuzzleButton>(button, "_visuals", Sprite(Obj(name + "Cap", 0f, 0.3f, button.transform), Color.white));
+                var sub = Add<ButtonSequenceManager>(button, "_correctOrder", List(puzzleButton));
+                sub.OnPuzzleSolved.AddListener(gameManager.OnSubPuzzleCompleted);
+                sub.OnPuzzleSolved.AddListener(exitDoor.AddSignal);
+            }
 
             var note = Interactable("Note", 2f, 0.5f, null, Color.white);
             Add<NoteItem>(note, "noteContent", "Day 3: the clock runs fast.", "_idleSprite", new Sprite("note"), "_activeSprite", new Sprite("note-lit"),

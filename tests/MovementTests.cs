@@ -1,8 +1,6 @@
-using Example;
 using Unity.Cinemachine;
 using UnityEngine;
 using Xunit;
-using Zenravo.Camera;
 using Zenravo.Core;
 using Zenravo.Player;
 
@@ -22,19 +20,6 @@ namespace Zenravo.Tests
                 top = Mathf.Max(top, PlayerAt.y);
             }
             return top;
-        }
-
-        /// <summary>A second room camera, wired as the example's CameraZone is.</summary>
-        private static CinemachineCamera AddCameraZone(string name, float x, float width)
-        {
-            var channel = Engine.Get(Find<PlayerInputHandler>("Player"), "_cameraChannel");
-            var zone = Build.Obj(name, x, 4f, null, null, "CameraZone");
-            var cam = Build.Obj(name + "Cam", 0f, 0f, zone.transform).AddComponent<CinemachineCamera>();
-            cam.Priority = 10;
-            var trigger = Build.Obj(name + "Trigger", 0f, 0f, zone.transform, null, "CameraTrigger");
-            Build.Box(trigger, width, 10f, true);
-            Build.Add<CameraTrigger>(trigger, "_cameraChannel", channel, "_cameraZone", Build.Add<CameraZone>(zone, "_camera", cam));
-            return cam;
         }
 
         /// <summary>The start room with its floor ending at x 3.5 and the crate moved to x.</summary>
@@ -188,7 +173,7 @@ namespace Zenravo.Tests
         public void EnteringACameraZoneGivesItsCameraPriorityAndTheOthersDrop()
         {
             Load("start");
-            var west = AddCameraZone("West", -4.5f, 3f);
+            var west = Find<CinemachineCamera>("WestZoneCam");
             var start = Find<CinemachineCamera>("StartZoneCam");
             var player = Find("Player").transform;
             Type("wait 2");
@@ -200,25 +185,26 @@ namespace Zenravo.Tests
             Assert.Equal(player, west.Follow);
             Assert.Equal(10, start.Priority);
             Assert.Null(start.Follow);
+
+            WalkTo(0f);
+            Assert.Equal(20, start.Priority);
+            Assert.Equal(10, west.Priority);
         }
 
         [Fact]
         public void WatchShowsTheReplayCameraOnlyWhileAReplayRuns()
         {
             Load("clone");
-            var side = AddCameraZone("Side", 4.5f, 3f);
             var loop = Find<CinemachineCamera>("LoopCameraCam");
             var player = Find("Player").transform;
             Type("wait 30", "press clone", "move 1 0", "wait 24", "move 0 0", "release clone", "wait 25", "move 1 0", "wait 40", "move 0 0");
             Type("press clone", "release clone", "wait 100", "press watch");
-            Assert.Equal(20, side.Priority);
-            Assert.Equal(Find("Clone(Clone)").transform, side.Follow);
-            Assert.Equal(10, loop.Priority);
+            Assert.Equal(20, loop.Priority);
+            Assert.Equal(Find("Clone(Clone)").transform, loop.Follow);
 
             Type("release watch");
             Assert.Equal(20, loop.Priority);
             Assert.Equal(player, loop.Follow);
-            Assert.Equal(10, side.Priority);
 
             Type("wait 400", "press watch");
             Assert.Null(Find("Clone(Clone)"));

@@ -222,7 +222,7 @@ namespace Zenravo.Tests
         }
 
         [Fact]
-        public void NotesRunTheirFirstCloseActionsOnceAndTheStoryNoteKeepsItsFirstIndex()
+        public void NotesRunTheirFirstCloseActionsOnceAndStoryNotesTakeTheProgressWhenFirstRead()
         {
             Load("story");
             var memo = Build.Add<NoteItem>(Build.Interactable("Memo", 30f, 0.5f, null, Color.white),
@@ -232,21 +232,26 @@ namespace Zenravo.Tests
             Type("wait 240", "press next", "wait 30");
             Assert.Equal(1, Count("Cutscene: the camera pans to the exit"));
 
-            var story = Find<ProgressiveStoryNote>("StoryNote");
-            Assert.Equal("The lab was quiet when I woke.", story.NoteContent);
-            story.MarkAsRead();
+            var page = Build.Add<ProgressiveStoryNote>(Build.Interactable("Page", 32f, 0.5f, null, Color.white));
+            Assert.Equal("The lab was quiet when I woke.", page.NoteContent);
+            page.MarkAsRead();
             Type("wait 90");
             Assert.Equal("I should find out what happened here.", Text("Line"));
             Type("press next", "wait 30");
-            var progress = Find<GameManager>("Progress");
-            progress.OnSubPuzzleCompleted();
-            progress.OnSubPuzzleCompleted();
-            Assert.Equal("The lab was quiet when I woke.", story.NoteContent);
-            story.MarkAsRead();
+            foreach (float x in new[] { -2f, -4f })
+            {
+                WalkTo(x);
+                Type("press interact", "release interact", "wait 5");
+            }
+            Assert.True(Logged("Progress increased to: 2/2"));
+            Assert.Equal("The lab was quiet when I woke.", page.NoteContent);
+            page.MarkAsRead();
             Type("wait 60");
             Assert.False(Ui("DialoguePanel").activeSelf);
-            var page = Build.Add<ProgressiveStoryNote>(Build.Interactable("Page", 32f, 0.5f, null, Color.white));
-            Assert.Equal("The generator hums again.", page.NoteContent);
+
+            WalkTo(6f);
+            Type("press interact", "release interact", "wait 20");
+            Assert.Equal("The generator hums again.", Text("NoteText"));
         }
 
         /// <summary>Solves the ending room's switch and walks into the completion zone; returns the door's closed height.</summary>
