@@ -401,14 +401,8 @@ namespace Example
             var gameManager = Add<GameManager>(Obj("Progress", 0f, 0f), "_requiredPuzzles", 2, "_finalDoor", exitDoor,
                 "_storyProgressTexts", new[] { "The lab was quiet when I woke.", "The generator hums again.", "The door to the core is open." },
                 "_storyDialogues", new[] { Talk(Line("Me", "I should find out what happened here.")) });
-            foreach (var (name, x) in new[] { ("SwitchA", -2f), ("SwitchB", -4f) })
-            {
-                var button = Interactable(name, x, 0.5f, null, Color.white);
-                var puzzleButton = Add<PuzzleButton>(button, "_visuals", Sprite(Obj(name + "Cap", 0f, 0.3f, button.transform), Color.white));
-                var sub = Add<ButtonSequenceManager>(button, "_correctOrder", List(puzzleButton));
-                sub.OnPuzzleSolved.AddListener(gameManager.OnSubPuzzleCompleted);
-                sub.OnPuzzleSolved.AddListener(exitDoor.AddSignal);
-            }
+            SubPuzzleSwitch("SwitchA", -2f, gameManager, exitDoor);
+            SubPuzzleSwitch("SwitchB", -4f, gameManager, exitDoor);
 
             var note = Interactable("Note", 2f, 0.5f, null, Color.white);
             Add<NoteItem>(note, "noteContent", "Day 3: the clock runs fast.", "_idleSprite", new Sprite("note"), "_activeSprite", new Sprite("note-lit"),
@@ -483,12 +477,17 @@ namespace Example
             var gameManager = Add<GameManager>(Obj("Progress", 0f, 0f), "_requiredPuzzles", 1, "_finalDoor", finalDoor, "_audioChannel", _audio,
                 "_gameplayAmbience", Sound("event:/Ambience/Lab"), "_incompleteZoneTrigger", incomplete.gameObject, "_completeZoneTrigger", complete.gameObject,
                 "_endingFixTimeMachine", directors[0], "_endingBreakCycle", directors[1]);
-            var root = Obj("Switch", 2f, 0f);
-            var button = Interactable("SwitchButton", 0f, 0.5f, root.transform, Color.white);
-            var puzzleButton = Add<PuzzleButton>(button, "_visuals", Sprite(Obj("SwitchCap", 0f, 0.3f, button.transform), Color.white));
-            var sub = Add<ButtonSequenceManager>(root, "_correctOrder", List(puzzleButton));
-            sub.OnPuzzleSolved.AddListener(gameManager.OnSubPuzzleCompleted);
-            sub.OnPuzzleSolved.AddListener(finalDoor.AddSignal);
+            SubPuzzleSwitch("Switch", 2f, gameManager, finalDoor);
+        }
+
+        /// <summary>A one-button sub-puzzle: solving it is one step of the room's progress and one signal to its door.</summary>
+        private static void SubPuzzleSwitch(string name, float x, GameManager progress, DoorController door)
+        {
+            var button = Interactable(name, x, 0.5f, null, Color.white);
+            var puzzleButton = Add<PuzzleButton>(button, "_visuals", Sprite(Obj(name + "Cap", 0f, 0.3f, button.transform), Color.white));
+            var sub = Add<ButtonSequenceManager>(button, "_correctOrder", List(puzzleButton));
+            sub.OnPuzzleSolved.AddListener(progress.OnSubPuzzleCompleted);
+            sub.OnPuzzleSolved.AddListener(door.AddSignal);
         }
     }
 }

@@ -420,8 +420,8 @@ namespace UnityEngine
                 if (!joint.IsLive || joint._destroyed || rb == null || !rb.InPhysics) continue;
                 if (joint is FixedJoint2D fixedJoint)
                 {
-                    var other = fixedJoint.connectedBody;
-                    if (other == null || !other.InPhysics || fixedJoint._captured != other) continue;
+                    var other = fixedJoint._captured;
+                    if (other == null || !other.InPhysics) continue;
                     other.position = rb.position + fixedJoint._offset;
                     other.linearVelocity = rb.linearVelocity;
                 }
