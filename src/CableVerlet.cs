@@ -106,7 +106,8 @@ public class CableVerlet : MonoBehaviour
 
     private void OnDisable()
     {
-        ActiveCables.Remove(ID);
+        if (ActiveCables.TryGetValue(ID, out var registered) && registered == this)
+            ActiveCables.Remove(ID);
 
         // Ensure the cable properly resets state when removed from registry
         // Otherwise resetting it later (on sibling) might fail to find it or leave it stuck
@@ -335,8 +336,8 @@ public class CableVerlet : MonoBehaviour
     // Resets the cable segments to match a new start position (e.g., return to sender)
     public void ResetCable(Vector2 targetPos)
     {
-        // All points collapse onto targetPos with zero velocity. Physics is left Dynamic and the
-        // reset flag is cleared before returning.
+        // All points collapse onto targetPos with zero velocity. Physics is left Dynamic unless the
+        // cable is grabbed or attached, and the reset flag is cleared before returning.
         _isResetting = true;
 
         // Always reset physics state regardless of grabbed/attached status
@@ -359,7 +360,8 @@ public class CableVerlet : MonoBehaviour
 
         // Re-enable collider and hand the body back to physics
         _col.enabled = true;
-        _rb.bodyType = RigidbodyType2D.Dynamic;
+        if (!IsGrabbed && !IsAttached)
+            _rb.bodyType = RigidbodyType2D.Dynamic;
 
         _isResetting = false;
     }
@@ -449,9 +451,8 @@ public class CableVerlet : MonoBehaviour
         // Disabling runs OnDisable: it unregisters the cable, clears grabbed and attached, and
         // stops the sound.
         enabled = active;
-        // Throws if no container is assigned; UpdateVisualsState null-checks it but this line does
-        // not.
-        _cableEndsContainer.SetActive(active);
+        if (_cableEndsContainer != null)
+            _cableEndsContainer.SetActive(active);
 
         if (_rb != null)
         {

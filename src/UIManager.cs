@@ -38,6 +38,7 @@ public class UIManager : MonoBehaviour
         PlayNoteOpenSound();
         
         _noteContentText.text = noteContent;
+        _noteUIPanel.transform.DOKill();
         _noteUIPanel.SetActive(true);
         // Starting from zero scale lets the tween pop the panel open with an overshoot from
         // OutBack.
@@ -53,6 +54,7 @@ public class UIManager : MonoBehaviour
         _noteContentPhoto.sprite = photoNote;
         _noteContentPhoto.gameObject.SetActive(true);
 
+        _noteUIPanel.transform.DOKill();
         _noteUIPanel.SetActive(true);
         _noteUIPanel.transform.localScale = Vector3.zero;
         _noteUIPanel.transform.DOScale(1, 0.3f).SetEase(Ease.OutBack);

@@ -133,6 +133,8 @@ namespace Zenravo.Tests
             Type("wait 30");
             Assert.True(lift.transform.position.y > 0.5f);
             Assert.Equal(new[] { "FMOD start event:/Ambience/Hum at (3.00, 1.00, 0.00)" }, Engine.Log);
+            hum.Play();
+            Assert.Equal("FMOD stop event:/Ambience/Hum (ALLOWFADEOUT)", Engine.Log[1]);
             Object.Destroy(hum.gameObject);
             Type("wait 1");
             Assert.Equal("FMOD stop event:/Ambience/Hum (ALLOWFADEOUT)", Engine.Log.Last());

@@ -92,6 +92,15 @@ namespace Zenravo.Tests
         }
 
         [Fact]
+        public void BellsIgnoreLandingsWhileTheWorldIsFrozen()
+        {
+            Load("music");
+            Type("wait 30", "press clone", "release clone", "wait 20", "move 1 0", "wait 50", "move 0 0");
+            Assert.False(Logged("event:/SFX/Bell"));
+            Assert.Equal(0, LitCues());
+        }
+
+        [Fact]
         public void BothCablesInTheirSocketsStartTheGenerator()
         {
             Load("cables");
@@ -132,6 +141,23 @@ namespace Zenravo.Tests
             Assert.Equal(1, Count("FMOD start event:/SFX/GeneratorFail"));
             Assert.Equal(new Vector3(4f, 4f, 0f), Find("CableA").transform.position);
             Assert.Equal(new Vector3(6f, 4f, 0f), Find("CableB").transform.position);
+        }
+
+        [Fact]
+        public void CableCopyWithTheSameIdLeavesTheRegistryAndAPuzzleWithoutGeneratorOrEndsStillResets()
+        {
+            Load("cables");
+            var cable = Find<CableVerlet>("CableA");
+            Object.Instantiate(cable, new Vector3(-4f, 0.8f, 0f), Quaternion.identity).gameObject.SetActive(false);
+            Assert.Same(cable, CableVerlet.ActiveCables["CableA"]);
+
+            Engine.Set(Find<CablePuzzleManager>("CableRoom"), "_generator", null);
+            Engine.Set(cable, "_cableEndsContainer", null);
+            Carry(3.5f, 6f);
+            Type("wait 200");
+            Assert.False(Find<CableSocket>("Socket1").IsAttached);
+            cable.SetPhysicsActive(false);
+            Assert.Equal(RigidbodyType2D.Kinematic, cable.GetComponent<Rigidbody2D>().bodyType);
         }
 
         [Fact]

@@ -130,6 +130,20 @@ namespace Zenravo.Tests
         }
 
         [Fact]
+        public void ClickedChoiceIsTheOneTakenAndAResetAfterCompletionBringsTheFirstZoneBack()
+        {
+            ReachTheEndingChoice();
+            Ui("Choices").GetComponentsInChildren<ChoiceOptionUI>()[1].OnPointerClick(null);
+            Type("wait 5");
+            Assert.Equal(PlayState.Playing, Find<PlayableDirector>("EndingBreak").state);
+            Assert.Equal(PlayState.Paused, Find<PlayableDirector>("EndingFix").state);
+
+            Find<GameManager>("Progress").OnSubPuzzleReset();
+            Assert.Null(Find("CompleteZone"));
+            Assert.NotNull(Find("IncompleteZone"));
+        }
+
+        [Fact]
         public void EndingTimelineMarkersPlayTheEpilogueThenCloseIt()
         {
             ReachTheEndingChoice();

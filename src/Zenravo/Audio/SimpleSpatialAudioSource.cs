@@ -28,6 +28,8 @@ namespace Zenravo.Audio
                 return;
             }
 
+            // A loop from an earlier call is stopped and released before its handle is replaced.
+            if (_loop) Stop();
             _instance = RuntimeManager.CreateInstance(_audioConfig.EventReference);
             // Position is set once here, so the sound stays where the object was when Play ran.
             _instance.set3DAttributes(RuntimeUtils.To3DAttributes(transform.position));

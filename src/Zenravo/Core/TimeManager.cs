@@ -74,7 +74,7 @@ namespace Zenravo.Core
                 var p = _pauseables[i];
                 // Unity-destroyed objects compare equal to null here and are dropped from the list
                 // as they are found.
-                if (p == null)
+                if (p == null || (p is Object unityObject && unityObject == null))
                 {
                     _pauseables.RemoveAt(i);
                     continue;

@@ -58,12 +58,11 @@ namespace Zenravo.DialogueSystem
 
         private IEnumerator PlayDialogueSequence()
         {
-            // _hasPlayed is set only after the delay. During the delay the trigger is still
-            // interactable.
-            yield return new WaitForSeconds(_delay);
-            DialogueRunner.Instance.StartSequence(_sequence, gameObject);
+            // _hasPlayed is set before the delay, so a play-once trigger cannot start twice.
             _hasPlayed = true;
             UpdateInteractableState();
+            yield return new WaitForSeconds(_delay);
+            DialogueRunner.Instance.StartSequence(_sequence, gameObject);
         }
 
         private void UpdateInteractableState()

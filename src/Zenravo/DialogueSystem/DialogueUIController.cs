@@ -215,6 +215,7 @@ namespace Zenravo.DialogueSystem
         }
         private void OnChoiceClicked(int index)
         {
+            SetSelectedIndex(index);
             SelectCurrentChoice();
         }
 

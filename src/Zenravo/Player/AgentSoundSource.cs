@@ -67,17 +67,17 @@ namespace Zenravo.Player
 
         public void HandleFootstep()
         {
-            PlayOneShot(_config.footsteps);
+            PlayOneShot(_config != null ? _config.footsteps : null);
         }
 
         public void HandleJump()
         {
-            PlayOneShot(_config.jump);
+            PlayOneShot(_config != null ? _config.jump : null);
         }
 
         public void HandleLand()
         {
-            PlayOneShot(_config.land);
+            PlayOneShot(_config != null ? _config.land : null);
         }
 
         /// <summary>

@@ -130,10 +130,6 @@ namespace Zenravo.Player
 
         }
 
-        /// <summary>
-        /// Swing events are never unsubscribed here, so they stay wired while this component is
-        /// disabled.
-        /// </summary>
         private void OnDisable()
         {
             // ÂèñÊ∂àË®ÇÈñ±ÔºöÈÅøÂÖçÂ†¥ÊôØÂàáÊèõÊàñÁâ©‰ª∂Èä∑ÊØÄÂæåÂõûÂë®Âá∫ÈåØ
@@ -153,6 +149,11 @@ namespace Zenravo.Player
             DialogueRunner.OnDialogueEnded -= ExitDialogueState;
 
             if (_cameraChannel != null) _cameraChannel.OnEventRaised -= OnCameraEvent;
+            if (_chainSwing != null)
+            {
+                _chainSwing.OnStartSwinging -= EnterSwingState;
+                _chainSwing.OnStopSwinging -= ExitSwingState;
+            }
         }
 
         private void Update()

@@ -16,6 +16,7 @@ namespace Zenravo.Player
         public bool IsReadingNote => _isReadingNote;
 
         private NoteItem _currentNote;
+        private NoteItem _openNote;
         private bool _isReadingNote = false;
 
         public bool IsHoldingCable => _heldCable != null;
@@ -36,7 +37,7 @@ namespace Zenravo.Player
         {
             if (_isReadingNote)
             {
-                CloseNote(_currentNote);
+                CloseNote(_openNote);
             }
             else
             {
@@ -131,7 +132,7 @@ namespace Zenravo.Player
             if (!_collectedItem) return;
 
             // Uses the facing scale sign, so the drop is one unit ahead of the player.
-            float direction = transform.localScale.x;
+            float direction = Mathf.Sign(transform.localScale.x);
             Vector3 dropPos = transform.position + Vector3.right * (direction * 1f);
 
             _collectedItem.transform.position = dropPos;
@@ -145,6 +146,7 @@ namespace Zenravo.Player
         public void OpenNote(NoteItem note)
         {
             _isReadingNote = true;
+            _openNote = note;
 
             // ÁÖßÁâáÁ≠ÜË®ò
             if (note.GetType() == typeof(PhotoNoteItem))
@@ -201,8 +203,6 @@ namespace Zenravo.Player
                     _currentNote.SetHighlight(false);
                 }
 
-                // Also records the note that CloseNote marks as read. It can change while a note
-                // is open if the player moves.
                 _currentNote = closestNote;
 
                 if (_currentNote != null)

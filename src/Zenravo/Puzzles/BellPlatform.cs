@@ -129,6 +129,7 @@ namespace Zenravo.Puzzles
         /// </summary>
         protected override void OnTriggerEnter2D(Collider2D other)
         {
+            if (TimeManager.Instance && TimeManager.Instance.IsWorldFrozen) return;
             if (!_isInteractable || !_triggerOnJump)
                 return;
 
@@ -149,13 +150,14 @@ namespace Zenravo.Puzzles
         private void Update()
         {
             // Decays linearly, e.g. speed 1.5 takes about 0.67 s from 1 to 0.
+            float previousIntensity = _currentIntensity;
             _currentIntensity = Mathf.MoveTowards(_currentIntensity, 0f, Time.deltaTime * _decaySpeed);
 
             if (_currentIntensity > 0.01f)
             {
                 SwingBells();
             }
-            else if (_currentIntensity <= 0.01f && _currentIntensity > 0f)
+            else if (previousIntensity > 0f)
             {
                 // Below the threshold the bells are snapped back exactly instead of being left
                 // slightly tilted.

@@ -134,7 +134,7 @@ namespace Zenravo.Puzzles
 
                 if (_failureTimer >= _gracePeriod)
                 {
-                    if(_audioChannel != null && _generatorFailAudioConfig != null)
+                    if(_audioChannel != null && _generatorFailAudioConfig != null && _generator != null)
                     {
                         // No fail sound plays while a cable is held. ResetPuzzle also returns
                         // early in that case, so only the timer restarts.

@@ -79,6 +79,7 @@ namespace Zenravo.Puzzles
                 // Clamped so progress never goes below zero.
                 _currentIndex = Mathf.Max(0, _currentIndex - 1);
             }
+            UpdateEndingDialogueZones();
             Debug.Log($"Progress dropped to: {_currentIndex}/{_requiredPuzzles}");
         }
 

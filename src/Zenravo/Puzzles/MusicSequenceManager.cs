@@ -166,7 +166,7 @@ namespace Zenravo.Puzzles
         {
             base.ResetPuzzle();
             _timer = 0;
-            SetSequenceColors();
+            if (colorPalette != null) SetSequenceColors();
         }
 
         /// <summary>
