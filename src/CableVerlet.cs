@@ -336,8 +336,9 @@ public class CableVerlet : MonoBehaviour
     // Resets the cable segments to match a new start position (e.g., return to sender)
     public void ResetCable(Vector2 targetPos)
     {
-        // All points collapse onto targetPos with zero velocity. Physics is left Dynamic unless the
-        // cable is grabbed or attached, and the reset flag is cleared before returning.
+        // All points collapse onto targetPos with zero velocity. Physics is left Dynamic and the
+        // reset flag is cleared before returning, unless the cable is grabbed or attached: then the
+        // flag stays, and the next FixedUpdate hands the body back only if it was let go.
         _isResetting = true;
 
         // Always reset physics state regardless of grabbed/attached status
@@ -360,8 +361,8 @@ public class CableVerlet : MonoBehaviour
 
         // Re-enable collider and hand the body back to physics
         _col.enabled = true;
-        if (!IsGrabbed && !IsAttached)
-            _rb.bodyType = RigidbodyType2D.Dynamic;
+        if (IsGrabbed || IsAttached) return;
+        _rb.bodyType = RigidbodyType2D.Dynamic;
 
         _isResetting = false;
     }
