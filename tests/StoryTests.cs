@@ -203,6 +203,11 @@ namespace Zenravo.Tests
             Type("navigate 0 1", "press submit", "wait 60");
             Assert.Equal("...static...", Text("Line"));
             Assert.Equal("Brass Key", Text("ItemText"));
+
+            Type("press next", "wait 2", "press interact", "release interact", "wait 90");
+            Assert.True(Ui("DialoguePanel").activeSelf);
+            Type("press next", "wait 90");
+            Assert.Equal("That key... it opens the lab.", Text("Line"));
         }
 
         [Fact]

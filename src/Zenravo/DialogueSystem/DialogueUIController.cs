@@ -38,6 +38,7 @@ namespace Zenravo.DialogueSystem
         private bool isLineFullyShown;
         private string currentFullText;
         private Coroutine typewriterCoroutine;
+        private bool isHiding;
 
         private List<ChoiceOptionUI> activeChoices = new List<ChoiceOptionUI>();
         private int selectedIndex = -1;
@@ -221,10 +222,13 @@ namespace Zenravo.DialogueSystem
 
         private void Show()
         {
-            if (dialoguePanel.activeSelf) return;
+            if (dialoguePanel.activeSelf && !isHiding) return;
 
-            // Returns early when already open, so consecutive lines don't replay the pop. The
-            // panel grows from 10% scale with an overshooting ease.
+            // Returns early when already open, so consecutive lines don't replay the pop. A hide
+            // still shrinking the panel is killed, so its completion can't close a new dialogue.
+            // The panel grows from 10% scale with an overshooting ease.
+            isHiding = false;
+            dialoguePanel.transform.DOKill();
             dialoguePanel.transform.localScale = Vector3.one * 0.1f;
             dialoguePanel.SetActive(true);
             dialoguePanel.transform.DOScale(1f, tweenAnimationDuration).SetEase(Ease.OutBack);
@@ -237,8 +241,10 @@ namespace Zenravo.DialogueSystem
             }
             // The panel deactivates only when the shrink tween completes. IsVisible stays true
             // during the animation, and DialogueRunner.DialogueEnded reads it.
+            isHiding = true;
             dialoguePanel.transform.DOScale(0.1f, tweenAnimationDuration).SetEase(Ease.InBack).OnComplete(() =>
             {
+                isHiding = false;
                 dialoguePanel.SetActive(false);
             });
             ClearChoices();
