@@ -244,7 +244,6 @@ namespace Zenravo.DialogueSystem
             isHiding = true;
             dialoguePanel.transform.DOScale(0.1f, tweenAnimationDuration).SetEase(Ease.InBack).OnComplete(() =>
             {
-                isHiding = false;
                 dialoguePanel.SetActive(false);
             });
             ClearChoices();
