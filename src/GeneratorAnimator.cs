@@ -91,18 +91,18 @@ public class GeneratorAnimator : MonoBehaviour
         if (state == GeneratorState.Running) return;
 
         // Random pulse scale and speed
-        float duration = Random.Range(pulseScaleRange.x, pulseScaleRange.y);
+        float pulseScale = Random.Range(pulseScaleRange.x, pulseScaleRange.y);
         // Tween duration in seconds. The return takes 1.5 times as long, so 0.1s up means 0.15s
         // down.
-        float speed = Random.Range(pulseSpeedRange.x, pulseSpeedRange.y);
+        float pulseDuration = Random.Range(pulseSpeedRange.x, pulseSpeedRange.y);
 
         // Scale pulse
-        transform.DOScale(duration, speed)
+        transform.DOScale(pulseScale, pulseDuration)
             .SetEase(Ease.OutBack) // Energetic discharge
             .OnComplete(() =>
             {
                  // Quick return
-                transform.DOScale(baseScale, speed * 1.5f)
+                transform.DOScale(baseScale, pulseDuration * 1.5f)
                     .SetEase(Ease.InSine)
                     .OnComplete(() =>
                     {
@@ -118,7 +118,7 @@ public class GeneratorAnimator : MonoBehaviour
             });
             
         // Slight shake
-        transform.DOShakePosition(speed, 0.02f, 20, 90, false, true);
+        transform.DOShakePosition(pulseDuration, 0.02f, 20, 90, false, true);
     }
 
     public void SetState(GeneratorState newState)

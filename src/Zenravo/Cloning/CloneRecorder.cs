@@ -176,7 +176,7 @@ namespace Zenravo.Cloning
             // matches the step that actually ran.
             if (!_isRecording) return;
 
-            const float HealOffsetY = 0.1f;
+            const float GroundRayOffsetY = 0.1f;
             
             _movement.SetInputVector(_currentMoveInput);
             if (_jumpDownFrame) _movement.TryJump();
@@ -186,7 +186,7 @@ namespace Zenravo.Cloning
             bool isGrounded = false;
             // The ray starts 0.1 above the pivot so it is not cast from inside the floor. It then
             // reaches _groundCheckDistance downward.
-            if (Physics2D.Raycast(transform.position + Vector3.up * HealOffsetY, Vector2.down, _groundCheckDistance, _groundLayer).collider)
+            if (Physics2D.Raycast(transform.position + Vector3.up * GroundRayOffsetY, Vector2.down, _groundCheckDistance, _groundLayer).collider)
                 isGrounded = true;
 
             // 注意：這裡的構造函式不傳最後一個 padding 參數，所以預設為 false (正常幀)
