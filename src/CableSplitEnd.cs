@@ -105,14 +105,14 @@ public class CableSplitEnd : MonoBehaviour
         for (int i = 0; i < _strandRenderers.Length; i++)
         {
             // First segment always sticks to main cable tail end
-            _strandPoints[i][0] = (Vector2)tailEnd;
+            _strandPoints[i][0] = tailEnd;
 
             // Calculate fan angle for this strand
             float angleOffset = (i - 1) * _spreadAngle;
             // With three strands, i minus 1 gives -1, 0 and 1, fanning them at -30, 0 and +30
             // degrees around the cable direction. More strands keep fanning in 30-degree steps
             // from that offset.
-            Vector2 forwardDir = (Vector2)(Quaternion.Euler(0, 0, angleOffset) * mainDirection);
+            Vector2 forwardDir = Quaternion.Euler(0, 0, angleOffset) * mainDirection;
 
             int segCount = _strandSegmentCounts[i];
             for (int j = 1; j < segCount; j++)

@@ -129,7 +129,7 @@ namespace Zenravo.Player
 
                 // Calculate direction from the link to the player
                 // We normalize it to ensure we are operating on the unit circle (length 1)
-                Vector2 radialDir = (Vector2)(transform.position - linkPos).normalized;
+                Vector2 radialDir = (transform.position - linkPos).normalized;
 
                 // Rotates the radial direction 90 degrees counter-clockwise, giving the tangent of
                 // the swing circle; e.g. radial (0, -1) becomes (1, 0).

@@ -201,7 +201,7 @@ namespace Zenravo.Puzzles
             {
                 if (cable == null) continue;
 
-                Vector2 safeStart = cable.AnchorTransform != null ? (Vector2)cable.AnchorTransform.position : (Vector2)cable.transform.position;
+                Vector2 safeStart = cable.AnchorTransform != null ? cable.AnchorTransform.position : cable.transform.position;
                 cable.ResetCable(safeStart);
 
                 cable.IsGrabbed = false;

@@ -32,8 +32,7 @@ namespace Zenravo.Puzzles
 
         private void UpdateTarget()
         {
-            bool stateIsA = _currentSignals >= _requiredSignals;
-            SetDestination(stateIsA, _moveSpeed);
+            SetDestination(_currentSignals >= _requiredSignals, _moveSpeed);
         }
 
         /// <summary>
