@@ -14,7 +14,7 @@ public class ProgressiveStoryNote : NoteItem
         get
         {
             EnsureIndexIsLocked();
-            return Zenravo.Puzzles.GameManager.Instance.GetStoryTextByIndex(_lockedIndex);
+            return GameManager.Instance.GetStoryTextByIndex(_lockedIndex);
         }
     }
 
@@ -26,7 +26,7 @@ public class ProgressiveStoryNote : NoteItem
     {
         if (_lockedIndex == -1)
         {
-            _lockedIndex = Zenravo.Puzzles.GameManager.Instance.GetCurrentStoryIndex();
+            _lockedIndex = GameManager.Instance.GetCurrentStoryIndex();
         }
     }
 
@@ -36,13 +36,13 @@ public class ProgressiveStoryNote : NoteItem
         
         if (!hasBeenRead)
         {
-            Zenravo.DialogueSystem.DialogueSequence dialogueToPlay = Zenravo.Puzzles.GameManager.Instance.GetDialogueByIndex(_lockedIndex);
+            DialogueSequence dialogueToPlay = GameManager.Instance.GetDialogueByIndex(_lockedIndex);
             
             // If the target index has a dialogue attached, play it!
-            if (dialogueToPlay != null && Zenravo.DialogueSystem.DialogueRunner.Instance != null)
+            if (dialogueToPlay != null && DialogueRunner.Instance != null)
             {
                 // Play the dialogue, associated with this note GameObject
-                Zenravo.DialogueSystem.DialogueRunner.Instance.StartSequence(dialogueToPlay, this.gameObject);
+                DialogueRunner.Instance.StartSequence(dialogueToPlay, gameObject);
             }
         }
         

@@ -22,7 +22,7 @@ namespace Zenravo.Puzzles
         [TextArea(5, 10)]
         [SerializeField] private string[] _storyProgressTexts;
         [Header("Simple Story Dialogues")]
-        [SerializeField] private Zenravo.DialogueSystem.DialogueSequence[] _storyDialogues;
+        [SerializeField] private DialogueSequence[] _storyDialogues;
         [Header("Dialogue Zone Triggers")]
         [SerializeField] private GameObject _incompleteZoneTrigger; // Beggining Trigger
         [SerializeField] private GameObject _completeZoneTrigger; // End Trigger
