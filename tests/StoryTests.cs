@@ -37,8 +37,12 @@ namespace Zenravo.Tests
             Assert.False(Ui("DialoguePanel").activeSelf);
             Assert.Equal(1, Count("Dialogue ended."));
 
-            WalkTo(4f);
+            Type("move 1 0");
+            for (int i = 0; i < 600 && PlayerAt.x < 3.6f; i++) Engine.Frame();
             Type("press interact", "release interact", "wait 20");
+            x = PlayerAt.x;
+            Type("wait 30", "move 0 0");
+            Assert.Equal(x, PlayerAt.x, 2);
             Assert.True(Ui("NotePhoto").activeSelf);
             Assert.Equal("photo", Ui("NotePhoto").GetComponent<UnityEngine.UI.Image>().sprite.name);
             Assert.Equal("On the back: we were happy here.", Text("NoteText"));

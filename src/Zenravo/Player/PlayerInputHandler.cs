@@ -275,6 +275,9 @@ namespace Zenravo.Player
                     _playerInteraction.TryInteract();
                     if (_playerInteraction.IsHoldingCable)
                         _currentState = InputState.GrabbingCable;
+                    // A note opened while walking locks movement at once, not on the next move event.
+                    if (_playerInteraction.IsReadingNote)
+                        _playerMovement.SetInputVector(Vector2.zero);
                     return;
                 case InputState.GrabbingCable:
                     _playerInteraction.StopInteract();
