@@ -396,6 +396,7 @@ namespace Example
         private static void Story()
         {
             Floor(-6f, 20f);
+            CameraZone("StoryZone", 7f, 26f);
             Player(0f, 0f);
             var exitDoor = Door("ExitDoor", 18f);
             var gameManager = Add<GameManager>(Obj("Progress", 0f, 0f), "_requiredPuzzles", 2, "_finalDoor", exitDoor,
@@ -435,6 +436,7 @@ namespace Example
             cameraShot.onShotStart.AddListener(() => Debug.Log("Cutscene: the camera pans to the exit"));
             cameraShot.onShotEnd.AddListener(exitDoor.SetSolved);
             logicShot.onShotEnd.AddListener(() => Debug.Log("Cutscene: the lights come back"));
+            logicShot.onShotEnd.AddListener(_audio.PowerRestoredRaise);
             var sequence = Add<RoomCompletionSequence>(Obj("Finale", 16f, 0f), "_dialogue", Talk(Line("Me", "The way is open.")), "_inputReader", Input,
                 "_shots", List(cameraShot, logicShot));
             var lever = Interactable("Lever", 14f, 0.5f, null, Color.red);

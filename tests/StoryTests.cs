@@ -113,6 +113,7 @@ namespace Zenravo.Tests
             int pan = log.FindIndex(l => l.Contains("Cutscene: the camera pans to the exit"));
             int lights = log.FindIndex(l => l.Contains("Cutscene: the lights come back"));
             Assert.True(pan >= 0 && lights > pan);
+            Assert.Contains("FMOD start event:/SFX/PowerRestored", log[lights + 1]);
             Assert.Equal("The way is open.", Text("Line"));
             Assert.NotNull(Find("LeverNote"));
             Type("press next", "wait 30", "move -1 0", "wait 20", "move 0 0");
