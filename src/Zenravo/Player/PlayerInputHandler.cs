@@ -275,7 +275,8 @@ namespace Zenravo.Player
                     _playerInteraction.TryInteract();
                     if (_playerInteraction.IsHoldingCable)
                         _currentState = InputState.GrabbingCable;
-                    // A note opened while walking locks movement at once, not on the next move event.
+                    // A note opened while walking locks movement at once, not on the next move
+                    // event.
                     if (_playerInteraction.IsReadingNote)
                         _playerMovement.SetInputVector(Vector2.zero);
                     return;
